@@ -1,0 +1,6 @@
+namespace DRARAVAN.Games.AvatarLazerWars.GameModes
+{
+    public abstract class TeamDeathMatchGameMode : GameMode
+    {
+    }
+}

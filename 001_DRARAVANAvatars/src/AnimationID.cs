@@ -38,5 +38,13 @@ namespace DRARAVAN.Avatars
 	    SitYawn,
 	    GetInBed,
 	    GetOutOfBed,
+	    LoopGesticulate1,
+	    LoopGesticulate2,
+	    LoopGesticulate3,
+	    LoopGesticulate4,
+	    FlairUp,
+	    LoopPose02,
+	    Flair01,
+	    LoopDance02,
     }
 }

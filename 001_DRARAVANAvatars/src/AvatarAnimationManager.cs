@@ -19,16 +19,8 @@ using DRARAVAN;
 using DRARAVAN.Audio;
 using DRARAVAN.Drawing;
 using DRARAVAN.Drawing.UI;
-using DRARAVAN.Incoming;
-using DRARAVAN.IO;
-using DRARAVAN.Net.GamerServices;
 using DRARAVAN.Input;
-using DRARAVAN.Net.MatchMaking;
-using DRARAVAN.Security.Cryptography;
-using DRARAVAN.Text;
 using DRARAVAN.Drawing.Animation;
-using DRARAVAN.Profiling;
-using DRARAVAN.Timers;
 #endregion
 
 
@@ -53,6 +45,14 @@ namespace DRARAVAN.Avatars
             Sitting,
             StandToSit,
             GetInBed,
+            LoopGesticulate1,
+            LoopGesticulate2,
+            LoopGesticulate3,
+            LoopGesticulate4,
+            FlairUp,
+            LoopPose02,
+            Flair01,
+            LoopDance02,
             Celebrate,
             Clap,
             FemaleAngry,
@@ -106,6 +106,10 @@ namespace DRARAVAN.Avatars
             animDatas.Add( content.Load<CustomAvatarAnimationData>( @"Avatars\Animation\Sitting" ) );
             animDatas.Add( content.Load<CustomAvatarAnimationData>( @"Avatars\Animation\StandToSit" ) );
             animDatas.Add( content.Load<CustomAvatarAnimationData>( @"Avatars\Animation\GetInBed" ) );
+            for ( AnimDataIndex index = AnimDataIndex.LoopGesticulate1; index <= AnimDataIndex.LoopDance02; index++ )
+            {
+                animDatas.Add( content.Load<CustomAvatarAnimationData>( @"Avatars\Animation\" + index ) );
+            }
 
             return new AvatarAnimationManager( animDatas );
         }
@@ -173,8 +177,14 @@ namespace DRARAVAN.Avatars
         {
             _animDatas = animDatas;
 
-            maleQueues = new Queue<AvatarAnimator>[9 * 4];
-            femaleQueues = new Queue<AvatarAnimator>[9 * 4];
+            maleQueues = new Queue<AvatarAnimator>[Enum.GetValues( typeof( AnimationID ) ).Length];
+            femaleQueues = new Queue<AvatarAnimator>[Enum.GetValues( typeof( AnimationID ) ).Length];
+
+            for ( AnimationID id = AnimationID.LoopGesticulate1; id <= AnimationID.LoopDance02; id++ )
+            {
+                femaleQueues[(int)id] = maleQueues[(int)id] = new Queue<AvatarAnimator>(
+                    new AvatarAnimator[] { LoadAnimation( id, true ) } );
+            }
 
             femaleQueues[(int)AnimationID.Stand] = maleQueues[(int)AnimationID.Stand] = new Queue<AvatarAnimator>(
                 new AvatarAnimator[] 
@@ -608,6 +618,18 @@ namespace DRARAVAN.Avatars
                 case AnimationID.GetInBed:
                     return new CustomAvatarAnimator(
                     AnimationID.GetInBed, _animDatas[(int)AnimDataIndex.GetInBed], male, false, false );
+
+                case AnimationID.LoopGesticulate1:
+                case AnimationID.LoopGesticulate2:
+                case AnimationID.LoopGesticulate3:
+                case AnimationID.LoopGesticulate4:
+                case AnimationID.FlairUp:
+                case AnimationID.LoopPose02:
+                case AnimationID.Flair01:
+                case AnimationID.LoopDance02:
+                    // The data of these ids is loaded in the same order as the ids.
+                    return new CustomAvatarAnimator(
+                        id, _animDatas[(int)AnimDataIndex.LoopGesticulate1 + ( id - AnimationID.LoopGesticulate1 )], male, false, false );
 
                 case AnimationID.GetOutOfBed:
                     return new CustomAvatarAnimator(

@@ -378,7 +378,7 @@ namespace DRARAVAN.Games.AvatarLazerWars
 
         private void BeginHostGame()
         {
-            if (!_player._signedInGamer.Privileges.AllowOnlineSessions || SignedInGamer.IsGuest)
+            if (!_player.SignedInGamer.Privileges.AllowOnlineSessions || SignedInGamer.IsGuest)
             {
                 _currentConnectInfo.SessionType = NetworkSessionType.SystemLink;
             }

@@ -1,6 +1,5 @@
 using System;
 using Microsoft.Xna.Framework;
-using DRARAVAN.Net.GamerServices;
 
 namespace DRARAVAN.Games.AvatarLazerWars
 {

@@ -24,7 +24,7 @@ namespace DRARAVAN.Games.AvatarLazerWars
     public class Gun : ModelEntity
     {
         public enum FireModes { Semi, Auto };
-        public enum GunTypes { Basic, Improved, Shotgun, Auto };
+        public enum GunTypes { Basic, Improved, Shotgun, Auto, Grenade };
 
         /// <summary>
         /// Unlock thresholds: Basic and Improved are free, Shotgun needs 5000 points and Auto needs

@@ -2,9 +2,7 @@
 using System;
 using System.IO;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Graphics;
-using DRARAVAN.Transitions;
 #endregion
 
 namespace DRARAVAN.Games.AvatarLazerWars

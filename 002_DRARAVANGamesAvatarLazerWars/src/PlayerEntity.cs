@@ -309,12 +309,12 @@ namespace DRARAVAN.Games.AvatarLazerWars
                 v.X = v.Z = 0;
                 PlayerPhysics.LocalVelocity = v;
 
-                if (!CurrentAnimations.Contains(AnimationID.StandUpright))
+                if (!CurrentAnimations.Contains(AnimationID.Stand))
                 {
                     AnimationSpeed = 1.0f;
                     CurrentAnimations.Clear();
-                    CurrentAnimations.Add(AnimationID.StandUpright);
-                    CurrentAnimations.Add(AnimationID.IdlePose);
+                    CurrentAnimations.Add(AnimationID.Stand);
+                    CurrentAnimations.Add(AnimationID.HoldGun);
                 }
                 _isMoveing = false;
             }
@@ -357,20 +357,20 @@ namespace DRARAVAN.Games.AvatarLazerWars
                         {
                             if (walkAmount < 0)
                             {
-                                if (!CurrentAnimations.Contains(AnimationID.Walk_Backwards))
+                                if (!CurrentAnimations.Contains(AnimationID.WalkingBackwards))
                                 {
                                     CurrentAnimations.Clear();
-                                    CurrentAnimations.Add(AnimationID.Walk_Backwards);
-                                    CurrentAnimations.Add(AnimationID.IdlePose);
+                                    CurrentAnimations.Add(AnimationID.WalkingBackwards);
+                                    CurrentAnimations.Add(AnimationID.HoldGun);
                                 }
                             }
                             else
                             {
-                                if (!CurrentAnimations.Contains(AnimationID.Walk_Forwards))
+                                if (!CurrentAnimations.Contains(AnimationID.Walking))
                                 {
                                     CurrentAnimations.Clear();
-                                    CurrentAnimations.Add(AnimationID.Walk_Forwards);
-                                    CurrentAnimations.Add(AnimationID.IdlePose);
+                                    CurrentAnimations.Add(AnimationID.Walking);
+                                    CurrentAnimations.Add(AnimationID.HoldGun);
                                 }
                             }
                         }
@@ -382,11 +382,11 @@ namespace DRARAVAN.Games.AvatarLazerWars
                         {
                             if (walkAmount < 0)
                             {
-                                if (!CurrentAnimations.Contains(AnimationID.Run_Backwards))
+                                if (!CurrentAnimations.Contains(AnimationID.RunningBackwards))
                                 {
                                     CurrentAnimations.Clear();
-                                    CurrentAnimations.Add(AnimationID.Run_Backwards);
-                                    CurrentAnimations.Add(AnimationID.IdlePose);
+                                    CurrentAnimations.Add(AnimationID.RunningBackwards);
+                                    CurrentAnimations.Add(AnimationID.HoldGun);
                                 }
                             }
                             else
@@ -394,11 +394,11 @@ namespace DRARAVAN.Games.AvatarLazerWars
                                 PlayerPhysics.LocalVelocity =
                                     new Vector3(strafeAmount * 0.947f,
                                     PlayerPhysics.LocalVelocity.Y,-t*fwdSpeed);
-                                if (!CurrentAnimations.Contains(AnimationID.Run_Forwards))
+                                if (!CurrentAnimations.Contains(AnimationID.Running))
                                 {
                                     CurrentAnimations.Clear();
-                                    CurrentAnimations.Add(AnimationID.Run_Forwards);
-                                    CurrentAnimations.Add(AnimationID.IdlePose);
+                                    CurrentAnimations.Add(AnimationID.Running);
+                                    CurrentAnimations.Add(AnimationID.HoldGun);
                                 }
                             }
                         }
@@ -411,20 +411,20 @@ namespace DRARAVAN.Games.AvatarLazerWars
                     {
                         if (amt > 0.8f)
                         {
-                            if (!CurrentAnimations.Contains(AnimationID.Run_Forwards))
+                            if (!CurrentAnimations.Contains(AnimationID.Running))
                             {
                                 CurrentAnimations.Clear();
-                                CurrentAnimations.Add(AnimationID.Run_Forwards);
-                                CurrentAnimations.Add(AnimationID.IdlePose);
+                                CurrentAnimations.Add(AnimationID.Running);
+                                CurrentAnimations.Add(AnimationID.HoldGun);
                             }
                         }
                         else
                         {
-                            if (!CurrentAnimations.Contains(AnimationID.Walk_Forwards))
+                            if (!CurrentAnimations.Contains(AnimationID.Walking))
                             {
                                 CurrentAnimations.Clear();
-                                CurrentAnimations.Add(AnimationID.Walk_Forwards);
-                                CurrentAnimations.Add(AnimationID.IdlePose);
+                                CurrentAnimations.Add(AnimationID.Walking);
+                                CurrentAnimations.Add(AnimationID.HoldGun);
                             }
                         }
                         AnimationSpeed = l;
@@ -444,7 +444,7 @@ namespace DRARAVAN.Games.AvatarLazerWars
                 _isMoveing = true;
             }
 
-            int aimPitchIndex = CurrentAnimations.IndexOf(AnimationID.IdlePose);
+            int aimPitchIndex = CurrentAnimations.IndexOf(AnimationID.HoldGun);
             if (aimPitchIndex >= 0)
             {
                 AvatarAnimator animation = CurrentAnimations[aimPitchIndex];
@@ -1174,7 +1174,7 @@ namespace DRARAVAN.Games.AvatarLazerWars
             Collider = true;
             Collidee = true;
 
-            CurrentAnimations.Add(AnimationID.IdlePose);
+            CurrentAnimations.Add(AnimationID.HoldGun);
 
             SetupCameras();
 

@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using DRARAVAN.Games.AvatarLazerWars.Network.Messages;
-using DRARAVAN.Net.GamerServices;
 
 namespace DRARAVAN.Games.AvatarLazerWars
 {

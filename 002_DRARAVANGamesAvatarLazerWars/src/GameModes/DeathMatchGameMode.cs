@@ -1,4 +1,3 @@
-using DRARAVAN.Distribution;
 using DRARAVAN.Net;
 using Microsoft.Xna.Framework;
 

@@ -25,6 +25,10 @@ namespace DRARAVAN.Games.AvatarLazerWars.GameModes
                 return false;
             }
         }
+        public override bool IsTimed
+        {
+            get { return false; }
+        }
         public override void Update(GameTime gameTime)
         {
             base.Update(gameTime);

@@ -10,11 +10,9 @@ using Microsoft.Xna.Framework;
 using DRARAVAN.Input;
 using DRARAVAN.Audio;
 using DRARAVAN.Drawing;
-using DRARAVAN.Drawing.Avatars;
 using DRARAVAN.Games.AvatarLazerWars.Network.Messages;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Net;
-using DRARAVAN.Profiles;
 using DRARAVAN.Games.AvatarLazerWars.Screens;
 
 namespace DRARAVAN.Games.AvatarLazerWars.Screens
@@ -249,7 +247,7 @@ namespace DRARAVAN.Games.AvatarLazerWars.Screens
                     ChooseGunMode = false;
                     if ((!_selectedGun.FullModeOnly || !Guide.IsTrialMode) && (_selectedGun.PointMin <= _game._player.Stats.TotalPoints || _game._player.Stats.UnlockAll))
                     {
-                        GunChangeMessage.Send(_game._player.Gamer, _selectedGun.GunType);
+                        GunChangeMessage.Send((LocalNetworkGamer)_game._player.Gamer, _selectedGun.GunType);
                         _game._player.Gun.SetupGun(_selectedGun.GunType);
                     }
 

@@ -2,7 +2,6 @@ using System;
 using DRARAVAN.Drawing.UI;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework;
-using DRARAVAN.Languages;
 using Microsoft.Xna.Framework.Graphics;
 using DRARAVAN.Drawing;
 

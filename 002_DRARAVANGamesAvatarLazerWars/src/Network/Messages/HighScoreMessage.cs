@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework;
 using DRARAVAN.Drawing.UI;
 using DRARAVAN;
-using DRARAVAN.Languages;
 
 namespace DRARAVAN.Games.AvatarLazerWars.Network.Messages
 {

@@ -1,0 +1,20 @@
+using System;
+using Microsoft.Xna.Framework;
+
+namespace DRARAVAN.Drawing.Drawing2D
+{
+    /// <summary>
+    /// A line segment in 2D.
+    /// </summary>
+    public struct LineF2D
+    {
+        public Vector2 Start;
+        public Vector2 End;
+
+        public LineF2D(Vector2 start, Vector2 end)
+        {
+            Start = start;
+            End = end;
+        }
+    }
+}

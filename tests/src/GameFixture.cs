@@ -207,6 +207,28 @@ namespace DRARAVAN.Tests
         }
 
         /// <summary>
+        /// Another profile, for a second machine in this process (the sign-in stand-in signs in
+        /// only one, so a test makes another by reflection).
+        /// </summary>
+        public static SignedInGamer SecondProfile(string gamertag)
+        {
+            return (SignedInGamer)typeof(SignedInGamer).GetConstructor(BindingFlags.NonPublic | BindingFlags.Instance, null,
+                new[] { typeof(string), typeof(PlayerIndex) }, null).Invoke(new object[] { gamertag, PlayerIndex.One });
+        }
+
+        /// <summary>
+        /// Raises a stand-in's static event, as the service would.
+        /// </summary>
+        public static void Raise(Type owner, string name, object sender, EventArgs e)
+        {
+            Delegate handler = (Delegate)owner.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            if (handler != null)
+            {
+                handler.DynamicInvoke(sender, e);
+            }
+        }
+
+        /// <summary>
         /// Leaves any game and goes back to the start screen, unpaid.
         /// </summary>
         public void BackToStart()
@@ -222,14 +244,11 @@ namespace DRARAVAN.Tests
             {
                 Game.ScreenManager.PopScreen();
             }
-            while (Game._menuGroup.CurrentScreen != null && Game._menuGroup.CurrentScreen != Game._startScreen)
-            {
-                Game._menuGroup.PopScreen();
-            }
-            if (Game._menuGroup.CurrentScreen == null)
-            {
-                Game._menuGroup.PushScreen(Game._startScreen);
-            }
+            // The menu group as the game sets it up: the ad, up-sell and start screens.
+            Game._menuGroup.Clear();
+            Game._menuGroup.PushScreen(Game._adScreen);
+            Game._menuGroup.PushScreen(Game._upSellScreen);
+            Game._menuGroup.PushScreen(Game._startScreen);
             Frames(2);
         }
 

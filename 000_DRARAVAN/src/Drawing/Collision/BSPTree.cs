@@ -36,7 +36,9 @@ namespace DRARAVAN.Drawing.Collision
 
         private const int LeafSize = 4;
         private const int MaxDepth = 24;
-        private const float ContactSkin = 0.02f;
+        // A body is in contact a little before it touches, so one that falls a frame's worth
+        // (about 0.2 units at 60 frames a second) is caught before it sinks into the floor.
+        private const float ContactSkin = 0.1f;
         private const float EdgeEpsilon = 1e-5f;
 
         private Triangle3D[] _triangles;
@@ -382,7 +384,7 @@ namespace DRARAVAN.Drawing.Collision
 
         /// <summary>
         /// Clears contacts and adds one contact per triangle touching or penetrating
-        /// the ellipsoid (within a small skin).
+        /// the ellipsoid (within a skin of 0.1 units).
         /// </summary>
         public void FindCollisions(Ellipsoid e, List<ContactPoint> contacts)
         {

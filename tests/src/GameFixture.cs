@@ -145,6 +145,18 @@ namespace DRARAVAN.Tests
         }
 
         /// <summary>
+        /// Steps frames for about this long; the game's clock runs no faster than the real one.
+        /// </summary>
+        public void Wait(TimeSpan time)
+        {
+            System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+            while (watch.Elapsed < time)
+            {
+                Frame();
+            }
+        }
+
+        /// <summary>
         /// Steps frames until the condition holds.
         /// </summary>
         public void Until(Func<bool> condition, int maxFrames = 600)

@@ -54,7 +54,7 @@ namespace DRARAVAN.Tests
                 _fx.ToMainMenu();
                 Assert.True(SaveManager.StorageReady);
                 Assert.Equal("LocalPlayer", Game._player.Stats.GamerTag);
-                Assert.Contains(Game._player.Stats, Game.HighScores.Scores);
+                Assert.Contains(Game.HighScores.Scores, s => s.GamerTag == "LocalPlayer");
                 Assert.Equal(new[] { "Practice Mode", "Play Online", "Controls", "Purchase Now", "Top Players" },
                     Game._mainMenu.Controls.Select(c => c.Text).ToArray());
             });

@@ -111,7 +111,7 @@ namespace DRARAVAN.Tests
                 _fx.Frames(3);
                 Assert.True(player.LocalPosition.Y > 0.1f, "jump");
                 _fx.Frames(60);
-                Assert.True(Math.Abs(player.LocalPosition.Y) < 0.1f, "landed on the floor");
+                Assert.InRange(player.LocalPosition.Y, -0.15f, 0.15f);
                 Quaternion turn = player.LocalRotation;
                 float pitch = player.torsoPitch;
                 _fx.Press(10, Keys.L, Keys.I);

@@ -65,7 +65,8 @@ namespace DRARAVAN.Tests
                 float y = player.LocalPosition.Y;
                 _fx.Frames(30);
                 Assert.Equal(y, player.LocalPosition.Y);
-                Assert.InRange(y, -0.1f, 0.1f);
+                // Within reach of the ground probe the player casts from 0.15 above its feet.
+                Assert.InRange(y, -0.15f, 0.15f);
             });
         }
 

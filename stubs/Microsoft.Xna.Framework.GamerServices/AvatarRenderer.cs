@@ -190,6 +190,11 @@ namespace Microsoft.Xna.Framework.GamerServices
             lock (_loading)
                 _loading.Remove(this);
 
+            ReleaseResources();
+        }
+
+        private void ReleaseResources()
+        {
             if (_effect != null)
                 _effect.Dispose();
             if (_vertices != null)
@@ -238,12 +243,7 @@ namespace Microsoft.Xna.Framework.GamerServices
             if (_effect != null && _effect.GraphicsDevice == device)
                 return;
 
-            if (_effect != null)
-                _effect.Dispose();
-            if (_vertices != null)
-                _vertices.Dispose();
-            if (_indices != null)
-                _indices.Dispose();
+            ReleaseResources();
 
             // A unit cube centred on the origin, four corners per face so each face has its normal.
             Vector3[] normals = new Vector3[]

@@ -16,7 +16,7 @@ namespace ContentGenerator
 
         private static readonly List<(string Cue, double Seconds)> Cues = new List<(string, double)>
         {
-            ("Applause", 1.0), ("Birds", 1.0), ("Cash", 0.3), ("Click", 0.1), ("Cock", 0.3), ("Countdown", 1.0),
+            ("Applause", 1.0), ("Birds", 1.0), ("Cash", 0.3), ("Click", 0.1), ("Cock", 0.3), ("Countdown", 3.0),
             ("FootStep", 0.1), ("Heartbeat", 0.5), ("HyperSpeed", 0.5), ("MenuAccept", 0.2), ("MenuError", 0.2),
             ("NoAmmoClick", 0.1), ("Poof", 0.3), ("Ricochet", 0.3), ("Scrape", 0.3), ("Shield", 0.5), ("Shoot", 0.2),
             ("Shotgun", 0.3), ("Sonar", 0.5), ("Splat", 0.2), ("TargetPopup", 0.3), ("Teleport", 0.5), ("Theme", 2.0)

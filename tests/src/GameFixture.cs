@@ -13,6 +13,7 @@ using DRARAVAN.Games.AvatarLazerWars;
 using DRARAVAN.Input;
 using DRARAVAN.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -65,7 +66,15 @@ namespace DRARAVAN.Tests
         public AvatarLazerWarsGame Game;
         public ScriptedInput Input;
         public string SaveFolder;
-        public int LoadingFrames;
+
+        // What the game had put up when loading ended, before any test reset the screens.
+        public List<Screen> FirstScreens;
+        public Screen FirstMenuScreen;
+
+        // Sampled each loading frame: the countdown was heard, and whether the theme had been
+        // played while it still played.
+        public bool CountdownHeard;
+        public bool ThemeDuringCountdown;
 
         public GameFixture()
         {
@@ -89,11 +98,20 @@ namespace DRARAVAN.Tests
                 Game = new AvatarLazerWarsGame();
                 Input = new ScriptedInput();
                 Game.InputManager = Input;
-                while (Game.ScreenManager.CurrentScreen == null)
+                for (int frames = 0; Game.ScreenManager.CurrentScreen == null; frames++)
                 {
+                    Assert.True(frames < 3000, "the game did not finish loading");
                     Frame();
-                    Assert.True(++LoadingFrames < 3000, "the game did not finish loading");
+                    bool theme = Game._musicCue != null;
+                    Cue countdown = Field<Cue>(Game, "_countDownCue");
+                    if (countdown != null && countdown.IsPlaying)
+                    {
+                        CountdownHeard = true;
+                        ThemeDuringCountdown |= theme;
+                    }
                 }
+                FirstScreens = Screens(Game.ScreenManager);
+                FirstMenuScreen = Game._menuGroup.CurrentScreen;
             });
         }
 
@@ -219,6 +237,14 @@ namespace DRARAVAN.Tests
         }
 
         /// <summary>
+        /// A screen group's stack, bottom first.
+        /// </summary>
+        public static List<Screen> Screens(ScreenGroup group)
+        {
+            return new List<Screen>(Field<List<Screen>>(Field<object>(group, "_stack"), "_screens"));
+        }
+
+        /// <summary>
         /// Another profile, for a second machine in this process (the sign-in stand-in signs in
         /// only one, so a test makes another by reflection).
         /// </summary>
@@ -251,16 +277,9 @@ namespace DRARAVAN.Tests
             {
                 Game.EndCurrentGame();
             }
-            Game._gameUIGRoup.Clear();
-            while (Game.ScreenManager.CurrentScreen != Game._menuGroup)
-            {
-                Game.ScreenManager.PopScreen();
-            }
-            // The menu group as the game sets it up: the ad, up-sell and start screens.
+            // The game's own layout, which pushes onto the menu group as it stands.
             Game._menuGroup.Clear();
-            Game._menuGroup.PushScreen(Game._adScreen);
-            Game._menuGroup.PushScreen(Game._upSellScreen);
-            Game._menuGroup.PushScreen(Game._startScreen);
+            typeof(AvatarLazerWarsGame).GetMethod("SetupInitalScreens", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Game, null);
             Frames(2);
         }
 

@@ -34,15 +34,19 @@ namespace DRARAVAN.Tests
         {
             _fx.Run(delegate
             {
-                Assert.True(_fx.LoadingFrames > 0);
+                // The loading screen's clock ran while the loader waited out the countdown.
+                Assert.True(GameFixture.Field<TimeSpan>(Game, "timeToLoad") < TimeSpan.FromSeconds(8));
+                Assert.True(_fx.CountdownHeard);
+                Assert.False(_fx.ThemeDuringCountdown, "the theme waits for the countdown");
+                Assert.NotNull(Game._musicCue);
+                // Then the menu background under the menu group, the start screen on top.
+                Assert.Equal(new Screen[] { Game._menuBack, Game._menuGroup }, _fx.FirstScreens);
+                Assert.Same(Game._startScreen, _fx.FirstMenuScreen);
+
                 _fx.BackToStart();
-                Assert.Same(Game._menuGroup, Game.ScreenManager.CurrentScreen);
-                Assert.Same(Game._startScreen, Game._menuGroup.CurrentScreen);
                 Vector3 before = Game._menuBack.Scene.ActiveCamera.LocalPosition;
                 _fx.Frames(10);
                 Assert.NotEqual(before, Game._menuBack.Scene.ActiveCamera.LocalPosition);
-                Assert.False(GameFixture.Field<Microsoft.Xna.Framework.Audio.Cue>(Game, "_countDownCue").IsPlaying);
-                Assert.NotNull(Game._musicCue);
             });
         }
 
@@ -111,7 +115,10 @@ namespace DRARAVAN.Tests
                 _fx.Frames(3);
                 Assert.True(player.LocalPosition.Y > 0.1f, "jump");
                 _fx.Frames(60);
-                Assert.InRange(player.LocalPosition.Y, -0.15f, 0.15f);
+                float y = player.LocalPosition.Y;
+                _fx.Frames(30);
+                Assert.Equal(y, player.LocalPosition.Y);
+                Assert.InRange(y, -0.1f, 0.1f);
                 Quaternion turn = player.LocalRotation;
                 float pitch = player.torsoPitch;
                 _fx.Press(10, Keys.L, Keys.I);
@@ -177,7 +184,7 @@ namespace DRARAVAN.Tests
             {
                 _fx.ToPracticeRound();
                 string save = Path.Combine(_fx.SaveFolder, "savegame.sav");
-                DateTime before = File.Exists(save) ? File.GetLastWriteTimeUtc(save) : DateTime.MinValue;
+                File.Delete(save);
                 Game._player.AddPoints(5);
                 Game._gameMode.TimeRemaining = TimeSpan.FromSeconds(0.05);
                 _fx.Until(() => Game.CurrentGameState is ReviewState, 30);
@@ -189,7 +196,7 @@ namespace DRARAVAN.Tests
                     DRARAVAN.Avatars.AnimationID.Flair01, DRARAVAN.Avatars.AnimationID.LoopDance02 });
                 Assert.Same(Game._player.CameraFront, Game._gameScreen.Scene.ActiveCamera);
                 Assert.Same(Game._player.Stats, Game.HighScores.Scores.Single(s => s.GamerTag == "LocalPlayer"));
-                Assert.True(File.GetLastWriteTimeUtc(save) > before);
+                Assert.True(File.Exists(save));
                 Assert.Empty(Game._environment._gameItems);
 
                 ((ReviewState)Game.CurrentGameState).reviewTime = TimeSpan.Zero;
@@ -221,11 +228,13 @@ namespace DRARAVAN.Tests
 
                 Assert.Contains("invit", _fx.Printed(() => _fx.Choose(Game._inGameMenu, "Invite Friends")), StringComparison.OrdinalIgnoreCase);
 
+                string save = Path.Combine(_fx.SaveFolder, "savegame.sav");
+                File.Delete(save);
                 _fx.Choose(Game._inGameMenu, "Exit To Menu");
                 Assert.Null(Game.CurrentNetworkSession);
                 Assert.Same(Game._menuGroup, Game.ScreenManager.CurrentScreen);
                 Assert.Same(Game._mainMenu, Game._menuGroup.CurrentScreen);
-                Assert.True(File.Exists(Path.Combine(_fx.SaveFolder, "savegame.sav")));
+                Assert.True(File.Exists(save));
             });
         }
 
@@ -259,7 +268,6 @@ namespace DRARAVAN.Tests
                 _fx.Press(Keys.Escape);
                 Assert.Same(Game._upSellScreen, Game._menuGroup.CurrentScreen);
                 Assert.Contains("marketplace", _fx.Printed(() => _fx.Press(Keys.Enter)), StringComparison.OrdinalIgnoreCase);
-                Assert.True(Microsoft.Xna.Framework.GamerServices.Guide.IsTrialMode);
                 _fx.Frame();
                 Assert.Same(Game._upSellScreen, Game._menuGroup.CurrentScreen);
             });

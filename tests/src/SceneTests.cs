@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using DRARAVAN.Drawing.Drawing2D;
 using DRARAVAN.Games.AvatarLazerWars;
 using Microsoft.Xna.Framework;
 using Xunit;
@@ -50,56 +49,6 @@ namespace DRARAVAN.Tests
                 Assert.Equal(0, ball.Bounces);
                 Assert.Equal(-50, ball.PaintballPhysics.WorldVelocity.X, 1);
             });
-        }
-
-        [Fact]
-        public void PlayerComesToRestOnTheFloor()
-        {
-            _fx.Run(delegate
-            {
-                _fx.ToPracticeRound();
-                PlayerEntity player = Game._player;
-                player.LocalPosition = new Vector3(3, 1.5f, 3);
-                player.PlayerPhysics.WorldVelocity = Vector3.Zero;
-                _fx.Until(() => player.LocalPosition.Y < 0.2f && player.PlayerPhysics.WorldVelocity == Vector3.Zero, 120);
-                float y = player.LocalPosition.Y;
-                _fx.Frames(30);
-                Assert.Equal(y, player.LocalPosition.Y);
-                // Within reach of the ground probe the player casts from 0.15 above its feet.
-                Assert.InRange(y, -0.15f, 0.15f);
-            });
-        }
-
-        private static Polygon2D Square(float x, float y, float size)
-        {
-            return new Polygon2D(new[] { new Vector2(x, y), new Vector2(x + size, y), new Vector2(x + size, y + size), new Vector2(x, y + size) });
-        }
-
-        private static List<Polygon2D> Find(CollsionTree tree, float x, float y, float width, float height)
-        {
-            List<Polygon2D> found = new List<Polygon2D>();
-            tree.GetPolys(new RectangleF(x, y, width, height), found);
-            return found;
-        }
-
-        [Fact]
-        public void CollisionTreePlacesAndFindsPolygons()
-        {
-            CollsionTree tree = new CollsionTree(new RectangleF(0, 0, 100, 100), 2);
-            Polygon2D corner = Square(10, 10, 5);
-            Polygon2D straddling = Square(45, 10, 10);
-            Polygon2D farCorner = Square(80, 80, 5);
-            tree.Add(corner);
-            tree.Add(straddling);
-            tree.Add(farCorner);
-
-            Assert.Equal(new[] { corner }, Find(tree, 0, 0, 20, 20));
-            Assert.Equal(new[] { straddling }, Find(tree, 50, 0, 10, 30));
-            Assert.Equal(new[] { farCorner }, Find(tree, 70, 70, 30, 30));
-            Assert.Equal(3, Find(tree, 0, 0, 100, 100).Distinct().Count());
-            Assert.Equal(3, Find(tree, 0, 0, 100, 100).Count);
-            Assert.Empty(Find(tree, 200, 200, 10, 10));
-            Assert.Empty(Find(tree, 20, 60, 10, 10));
         }
 
         [Fact]

@@ -39,7 +39,6 @@ namespace Microsoft.Xna.Framework.GamerServices
         private const float FallbackHeight = 1.7f;
 
         private static readonly Random _random = new Random();
-        private static readonly object _getFromGamerOwner = new object();
 
         private static readonly byte[][] _skinTones = new byte[][]
         {
@@ -76,7 +75,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         public static IAsyncResult BeginGetFromGamer(Gamer gamer, AsyncCallback callback, object state)
         {
-            return StandInAsyncResult.Run(_getFromGamerOwner, delegate
+            return StandInAsyncResult.Run(delegate
             {
                 if (gamer == null)
                     throw new ArgumentNullException("gamer");
@@ -86,7 +85,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         public static AvatarDescription EndGetFromGamer(IAsyncResult result)
         {
-            return StandInAsyncResult.End<AvatarDescription>(_getFromGamerOwner, result);
+            return StandInAsyncResult.End<AvatarDescription>(result);
         }
 
         public byte[] Description

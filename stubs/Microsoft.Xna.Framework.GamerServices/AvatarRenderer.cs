@@ -31,7 +31,6 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         private readonly AvatarDescription _description;
         private AvatarRendererState _state = AvatarRendererState.Loading;
-        private bool _isDisposed;
 
         private Matrix _world = Matrix.Identity;
         private Matrix _view = Matrix.Identity;
@@ -55,9 +54,6 @@ namespace Microsoft.Xna.Framework.GamerServices
         /// </summary>
         public AvatarRenderer(AvatarDescription avatarDescription, bool useLoadingEffect)
         {
-            if (avatarDescription == null)
-                throw new ArgumentNullException("avatarDescription");
-
             _description = avatarDescription;
             lock (_loading)
                 _loading.Add(this);
@@ -68,8 +64,6 @@ namespace Microsoft.Xna.Framework.GamerServices
         public ReadOnlyCollection<int> ParentBones { get { return AvatarSkeleton.ParentBones; } }
 
         public AvatarRendererState State { get { return _state; } }
-
-        public bool IsDisposed { get { return _isDisposed; } }
 
         public Matrix World { get { return _world; } set { _world = value; } }
 
@@ -92,10 +86,7 @@ namespace Microsoft.Xna.Framework.GamerServices
             lock (_loading)
             {
                 foreach (AvatarRenderer renderer in _loading)
-                {
-                    if (!renderer._isDisposed)
-                        renderer._state = renderer._description.IsValid ? AvatarRendererState.Ready : AvatarRendererState.Unavailable;
-                }
+                    renderer._state = renderer._description.IsValid ? AvatarRendererState.Ready : AvatarRendererState.Unavailable;
                 _loading.Clear();
             }
         }
@@ -105,12 +96,6 @@ namespace Microsoft.Xna.Framework.GamerServices
         /// </summary>
         public void Draw(IList<Matrix> bones, AvatarExpression expression)
         {
-            if (_isDisposed)
-                throw new ObjectDisposedException("AvatarRenderer");
-            if (bones == null)
-                throw new ArgumentNullException("bones");
-            if (bones.Count < BoneCount)
-                throw new ArgumentException("The avatar needs " + BoneCount + " bone transforms.", "bones");
             if (_state != AvatarRendererState.Ready)
                 return;
 
@@ -183,10 +168,6 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         public void Dispose()
         {
-            if (_isDisposed)
-                return;
-
-            _isDisposed = true;
             lock (_loading)
                 _loading.Remove(this);
 

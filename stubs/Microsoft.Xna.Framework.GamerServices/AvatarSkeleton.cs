@@ -16,7 +16,6 @@
 // 54 Jaw  55 Mouth  56 RightEye  57 LeftEye  58 RightEyebrow  59 LeftEyebrow  60 RightEar  61 LeftEar
 // 62 RightHandProp  63 LeftHandProp  64 RightUpperArmTwist  65 LeftUpperArmTwist
 // 66 RightForearmTwist  67 LeftForearmTwist  68 RightHeel  69 LeftHeel  70 HeadProp
-using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
@@ -27,7 +26,6 @@ namespace Microsoft.Xna.Framework.GamerServices
     /// </summary>
     public enum AvatarBone
     {
-        Root = 0,
         BackLower = 2,
         RightForearm = 10,
         LeftForearm = 14,
@@ -162,9 +160,6 @@ namespace Microsoft.Xna.Framework.GamerServices
                 Segment(heel, 0.09f, 0.06f, AvatarPaint.Shoes);
             }
             Bone(headTop, 0, 1.80f, 0);
-
-            if (_parents.Count != BoneCount || backLower != (int)AvatarBone.BackLower || feet[1] != (int)AvatarBone.LeftFoot)
-                throw new InvalidOperationException("The stand-in avatar skeleton is inconsistent.");
 
             Matrix[] bindPose = new Matrix[BoneCount];
             for (int i = 0; i < BoneCount; i++)

@@ -15,8 +15,6 @@ namespace Microsoft.Xna.Framework.GamerServices
         private static readonly SignedInGamerCollection _signedInGamers =
             new SignedInGamerCollection(new List<SignedInGamer>(new SignedInGamer[] { LocalProfile }));
 
-        private static readonly object _profileOwner = new object();
-
         private readonly string _gamertag;
 
         protected Gamer(string gamertag)
@@ -33,12 +31,12 @@ namespace Microsoft.Xna.Framework.GamerServices
         /// </summary>
         public IAsyncResult BeginGetProfile(AsyncCallback callback, object asyncState)
         {
-            return StandInAsyncResult.Run(_profileOwner, delegate { return new GamerProfile(); }, callback, asyncState);
+            return StandInAsyncResult.Run(delegate { return new GamerProfile(); }, callback, asyncState);
         }
 
         public GamerProfile EndGetProfile(IAsyncResult result)
         {
-            return StandInAsyncResult.End<GamerProfile>(_profileOwner, result);
+            return StandInAsyncResult.End<GamerProfile>(result);
         }
 
         private static string ReadLocalGamertag()

@@ -10,8 +10,6 @@ namespace Microsoft.Xna.Framework.GamerServices
 {
     public enum MessageBoxIcon
     {
-        None,
-        Error,
         Warning,
         Alert,
     }
@@ -23,8 +21,6 @@ namespace Microsoft.Xna.Framework.GamerServices
         /// environment switch for this; only test code may change the field by reflection.
         /// </summary>
         private static bool _isTrialMode = true;
-
-        private static readonly object _messageBoxOwner = new object();
 
         public static bool IsTrialMode { get { return _isTrialMode; } }
 
@@ -61,7 +57,7 @@ namespace Microsoft.Xna.Framework.GamerServices
             }
             Console.Write(box.ToString());
 
-            return StandInAsyncResult.Run(_messageBoxOwner, delegate { return null; }, callback, state);
+            return StandInAsyncResult.Run(delegate { return null; }, callback, state);
         }
 
         /// <summary>
@@ -69,7 +65,7 @@ namespace Microsoft.Xna.Framework.GamerServices
         /// </summary>
         public static int? EndShowMessageBox(IAsyncResult result)
         {
-            return StandInAsyncResult.End<int?>(_messageBoxOwner, result);
+            return StandInAsyncResult.End<int?>(result);
         }
 
         public static void ShowGameInvite(PlayerIndex player, IEnumerable<Gamer> recipients)

@@ -10,12 +10,10 @@ namespace Microsoft.Xna.Framework.GamerServices
     {
         Blocked,
         Everyone,
-        FriendsOnly,
     }
 
     public enum GamerPresenceMode
     {
-        None,
         CoOpLevel,
     }
 
@@ -41,7 +39,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 
     public sealed class GamerPresence
     {
-        private GamerPresenceMode _presenceMode = GamerPresenceMode.None;
+        private GamerPresenceMode _presenceMode;
 
         internal GamerPresence()
         {

@@ -10,14 +10,12 @@ namespace Microsoft.Xna.Framework.GamerServices
     internal sealed class StandInAsyncResult : IAsyncResult
     {
         private readonly object _asyncState;
-        private readonly object _owner;
         private ManualResetEvent _waitHandle;
         private object _result;
         private Exception _error;
 
-        private StandInAsyncResult(object owner, object asyncState)
+        private StandInAsyncResult(object asyncState)
         {
-            _owner = owner;
             _asyncState = asyncState;
         }
 
@@ -41,12 +39,11 @@ namespace Microsoft.Xna.Framework.GamerServices
         public bool IsCompleted { get { return true; } }
 
         /// <summary>
-        /// Runs the work now, keeps its result or error, then calls the callback. The owner tags
-        /// the result so that End* can refuse a result made by another Begin* method.
+        /// Runs the work now, keeps its result or error, then calls the callback.
         /// </summary>
-        internal static IAsyncResult Run(object owner, Func<object> work, AsyncCallback callback, object asyncState)
+        internal static IAsyncResult Run(Func<object> work, AsyncCallback callback, object asyncState)
         {
-            StandInAsyncResult result = new StandInAsyncResult(owner, asyncState);
+            StandInAsyncResult result = new StandInAsyncResult(asyncState);
             try
             {
                 result._result = work();
@@ -62,15 +59,12 @@ namespace Microsoft.Xna.Framework.GamerServices
             return result;
         }
 
-        internal static T End<T>(object owner, IAsyncResult asyncResult)
+        internal static T End<T>(IAsyncResult asyncResult)
         {
             if (asyncResult == null)
                 throw new ArgumentNullException("result");
 
-            StandInAsyncResult result = asyncResult as StandInAsyncResult;
-            if (result == null || result._owner != owner)
-                throw new ArgumentException("The IAsyncResult does not come from the matching Begin method.", "result");
-
+            StandInAsyncResult result = (StandInAsyncResult)asyncResult;
             if (result._error != null)
                 ExceptionDispatchInfo.Capture(result._error).Throw();
 

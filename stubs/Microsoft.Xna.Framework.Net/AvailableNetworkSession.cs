@@ -12,23 +12,12 @@ namespace Microsoft.Xna.Framework.Net
     {
         private readonly SharedSession _session;
         private readonly List<SignedInGamer> _localGamers;
-        private readonly string _hostGamertag;
-        private readonly int _currentGamerCount;
 
-        internal AvailableNetworkSession(SharedSession session, List<SignedInGamer> localGamers, string hostGamertag, int currentGamerCount)
+        internal AvailableNetworkSession(SharedSession session, List<SignedInGamer> localGamers)
         {
             _session = session;
             _localGamers = localGamers;
-            _hostGamertag = hostGamertag;
-            _currentGamerCount = currentGamerCount;
         }
-
-        public string HostGamertag { get { return _hostGamertag; } }
-
-        /// <summary>
-        /// How many gamers were in the session when it was found.
-        /// </summary>
-        public int CurrentGamerCount { get { return _currentGamerCount; } }
 
         internal SharedSession Session { get { return _session; } }
 

@@ -61,9 +61,6 @@ namespace Microsoft.Xna.Framework.Net
         /// </summary>
         public void SendData(PacketWriter data, SendDataOptions options)
         {
-            if (data == null)
-                throw new ArgumentNullException("data");
-
             Session.Send(this, data.TakeData());
         }
 
@@ -73,9 +70,6 @@ namespace Microsoft.Xna.Framework.Net
         /// </summary>
         public int ReceiveData(PacketReader data, out NetworkGamer sender)
         {
-            if (data == null)
-                throw new ArgumentNullException("data");
-
             Packet packet;
             lock (SharedSession.Sync)
             {

@@ -36,11 +36,6 @@ namespace Microsoft.Xna.Framework.Net
             }
         }
 
-        private static readonly object _createOwner = new object();
-        private static readonly object _findOwner = new object();
-        private static readonly object _joinOwner = new object();
-        private static readonly object _joinInvitedOwner = new object();
-
         private readonly SharedSession _shared;
         private readonly bool _isHost;
         private readonly List<NetworkGamer> _allGamers = new List<NetworkGamer>();
@@ -109,20 +104,20 @@ namespace Microsoft.Xna.Framework.Net
 
         #region Create, find and join
 
+        /// <summary>
+        /// Hosts a new session. privateGamerSlots is not used: the stand-in keeps no slots for
+        /// invitees (its one caller passes 0).
+        /// </summary>
         public static IAsyncResult BeginCreate(NetworkSessionType sessionType, IEnumerable<SignedInGamer> localGamers,
             int maxGamers, int privateGamerSlots, NetworkSessionProperties sessionProperties, AsyncCallback callback, object asyncState)
         {
-            return StandInAsyncResult.Run(_createOwner, delegate
+            return StandInAsyncResult.Run(delegate
             {
-                List<SignedInGamer> gamers = ToGamerList(localGamers);
-                if (maxGamers < gamers.Count)
-                    throw new ArgumentOutOfRangeException("maxGamers");
-                if (privateGamerSlots < 0 || privateGamerSlots > maxGamers)
-                    throw new ArgumentOutOfRangeException("privateGamerSlots");
+                List<SignedInGamer> gamers = new List<SignedInGamer>(localGamers);
 
                 lock (SharedSession.Sync)
                 {
-                    SharedSession shared = new SharedSession(sessionType, sessionProperties, maxGamers, privateGamerSlots);
+                    SharedSession shared = new SharedSession(sessionType, sessionProperties, maxGamers);
                     return new NetworkSession(shared, true, gamers);
                 }
             }, callback, asyncState);
@@ -130,7 +125,7 @@ namespace Microsoft.Xna.Framework.Net
 
         public static NetworkSession EndCreate(IAsyncResult result)
         {
-            return StandInAsyncResult.End<NetworkSession>(_createOwner, result);
+            return StandInAsyncResult.End<NetworkSession>(result);
         }
 
         /// <summary>
@@ -140,9 +135,9 @@ namespace Microsoft.Xna.Framework.Net
         public static IAsyncResult BeginFind(NetworkSessionType sessionType, IEnumerable<SignedInGamer> localGamers,
             NetworkSessionProperties searchProperties, AsyncCallback callback, object asyncState)
         {
-            return StandInAsyncResult.Run(_findOwner, delegate
+            return StandInAsyncResult.Run(delegate
             {
-                List<SignedInGamer> gamers = ToGamerList(localGamers);
+                List<SignedInGamer> gamers = new List<SignedInGamer>(localGamers);
                 List<AvailableNetworkSession> found = new List<AvailableNetworkSession>();
 
                 lock (SharedSession.Sync)
@@ -150,9 +145,9 @@ namespace Microsoft.Xna.Framework.Net
                     foreach (SharedSession shared in SharedSession.OpenSessions)
                     {
                         if (!shared.Ended && shared.Type == sessionType && shared.Properties.Matches(searchProperties)
-                            && shared.OpenPublicSlots >= gamers.Count)
+                            && shared.OpenSlots >= gamers.Count)
                         {
-                            found.Add(new AvailableNetworkSession(shared, gamers, shared.HostGamertag, shared.GamerCount));
+                            found.Add(new AvailableNetworkSession(shared, gamers));
                         }
                     }
                 }
@@ -163,7 +158,7 @@ namespace Microsoft.Xna.Framework.Net
 
         public static AvailableNetworkSessionCollection EndFind(IAsyncResult result)
         {
-            return StandInAsyncResult.End<AvailableNetworkSessionCollection>(_findOwner, result);
+            return StandInAsyncResult.End<AvailableNetworkSessionCollection>(result);
         }
 
         /// <summary>
@@ -172,18 +167,15 @@ namespace Microsoft.Xna.Framework.Net
         /// </summary>
         public static IAsyncResult BeginJoin(AvailableNetworkSession availableSession, AsyncCallback callback, object asyncState)
         {
-            return StandInAsyncResult.Run(_joinOwner, delegate
+            return StandInAsyncResult.Run(delegate
             {
-                if (availableSession == null)
-                    throw new ArgumentNullException("availableSession");
-
                 lock (SharedSession.Sync)
                 {
                     SharedSession shared = availableSession.Session;
                     if (shared.Ended)
-                        throw new NetworkSessionJoinException("The session has ended.");
-                    if (shared.OpenPublicSlots < availableSession.LocalGamers.Count)
-                        throw new NetworkSessionJoinException("The session is full.");
+                        throw new Exception("The session has ended.");
+                    if (shared.OpenSlots < availableSession.LocalGamers.Count)
+                        throw new Exception("The session is full.");
 
                     return new NetworkSession(shared, false, availableSession.LocalGamers);
                 }
@@ -192,7 +184,7 @@ namespace Microsoft.Xna.Framework.Net
 
         public static NetworkSession EndJoin(IAsyncResult result)
         {
-            return StandInAsyncResult.End<NetworkSession>(_joinOwner, result);
+            return StandInAsyncResult.End<NetworkSession>(result);
         }
 
         /// <summary>
@@ -200,33 +192,15 @@ namespace Microsoft.Xna.Framework.Net
         /// </summary>
         public static IAsyncResult BeginJoinInvited(IEnumerable<SignedInGamer> localGamers, AsyncCallback callback, object asyncState)
         {
-            return StandInAsyncResult.Run(_joinInvitedOwner, delegate
+            return StandInAsyncResult.Run(delegate
             {
-                ToGamerList(localGamers);
-                throw new NetworkSessionJoinException("There is no invitation to accept.");
+                throw new Exception("There is no invitation to accept.");
             }, callback, asyncState);
         }
 
         public static NetworkSession EndJoinInvited(IAsyncResult result)
         {
-            return StandInAsyncResult.End<NetworkSession>(_joinInvitedOwner, result);
-        }
-
-        private static List<SignedInGamer> ToGamerList(IEnumerable<SignedInGamer> localGamers)
-        {
-            if (localGamers == null)
-                throw new ArgumentNullException("localGamers");
-
-            List<SignedInGamer> gamers = new List<SignedInGamer>();
-            foreach (SignedInGamer gamer in localGamers)
-            {
-                if (gamer == null)
-                    throw new ArgumentException("A local gamer is null.", "localGamers");
-                gamers.Add(gamer);
-            }
-            if (gamers.Count == 0)
-                throw new ArgumentException("At least one local gamer is needed.", "localGamers");
-            return gamers;
+            return StandInAsyncResult.End<NetworkSession>(result);
         }
 
         #endregion

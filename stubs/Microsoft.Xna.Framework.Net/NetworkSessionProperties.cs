@@ -13,16 +13,8 @@ namespace Microsoft.Xna.Framework.Net
 
         public int? this[int index]
         {
-            get
-            {
-                CheckIndex(index);
-                return _values[index];
-            }
-            set
-            {
-                CheckIndex(index);
-                _values[index] = value;
-            }
+            get { return _values[index]; }
+            set { _values[index] = value; }
         }
 
         internal NetworkSessionProperties Copy()
@@ -46,12 +38,6 @@ namespace Microsoft.Xna.Framework.Net
                     return false;
             }
             return true;
-        }
-
-        private static void CheckIndex(int index)
-        {
-            if (index < 0 || index >= SlotCount)
-                throw new ArgumentOutOfRangeException("index");
         }
     }
 }

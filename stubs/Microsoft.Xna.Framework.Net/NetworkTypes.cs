@@ -1,5 +1,5 @@
 // Stand-in for XNA's Microsoft.Xna.Framework.Net assembly (Xbox LIVE service, not rebuilt).
-// The option and reason enums, the session event arguments and the exceptions of the session service.
+// The option and reason enums and the session event arguments of the session service.
 using System;
 
 namespace Microsoft.Xna.Framework.Net
@@ -7,11 +7,9 @@ namespace Microsoft.Xna.Framework.Net
     [Flags]
     public enum SendDataOptions
     {
-        None = 0,
         Reliable = 1,
         InOrder = 2,
         ReliableInOrder = 3,
-        Chat = 4,
     }
 
     public enum NetworkSessionType
@@ -19,7 +17,6 @@ namespace Microsoft.Xna.Framework.Net
         Local,
         SystemLink,
         PlayerMatch,
-        Ranked,
     }
 
     public enum NetworkSessionEndReason
@@ -64,21 +61,5 @@ namespace Microsoft.Xna.Framework.Net
         }
 
         public NetworkSessionEndReason EndReason { get { return _endReason; } }
-    }
-
-    public class NetworkException : Exception
-    {
-        public NetworkException(string message)
-            : base(message)
-        {
-        }
-    }
-
-    public class NetworkSessionJoinException : NetworkException
-    {
-        public NetworkSessionJoinException(string message)
-            : base(message)
-        {
-        }
     }
 }

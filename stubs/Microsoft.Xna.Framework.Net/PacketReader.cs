@@ -14,14 +14,6 @@ namespace Microsoft.Xna.Framework.Net
             _stream = (MemoryStream)BaseStream;
         }
 
-        public int Length { get { return (int)_stream.Length; } }
-
-        public int Position
-        {
-            get { return (int)_stream.Position; }
-            set { _stream.Position = value; }
-        }
-
         public Vector3 ReadVector3()
         {
             Vector3 value;
@@ -38,28 +30,6 @@ namespace Microsoft.Xna.Framework.Net
             value.Y = ReadSingle();
             value.Z = ReadSingle();
             value.W = ReadSingle();
-            return value;
-        }
-
-        public Matrix ReadMatrix()
-        {
-            Matrix value;
-            value.M11 = ReadSingle();
-            value.M12 = ReadSingle();
-            value.M13 = ReadSingle();
-            value.M14 = ReadSingle();
-            value.M21 = ReadSingle();
-            value.M22 = ReadSingle();
-            value.M23 = ReadSingle();
-            value.M24 = ReadSingle();
-            value.M31 = ReadSingle();
-            value.M32 = ReadSingle();
-            value.M33 = ReadSingle();
-            value.M34 = ReadSingle();
-            value.M41 = ReadSingle();
-            value.M42 = ReadSingle();
-            value.M43 = ReadSingle();
-            value.M44 = ReadSingle();
             return value;
         }
 

@@ -14,29 +14,6 @@ namespace Microsoft.Xna.Framework.Net
             _stream = (MemoryStream)OutStream;
         }
 
-        public int Length
-        {
-            get
-            {
-                Flush();
-                return (int)_stream.Length;
-            }
-        }
-
-        public int Position
-        {
-            get
-            {
-                Flush();
-                return (int)_stream.Position;
-            }
-            set
-            {
-                Flush();
-                _stream.Position = value;
-            }
-        }
-
         public void Write(Vector3 value)
         {
             Write(value.X);
@@ -52,28 +29,8 @@ namespace Microsoft.Xna.Framework.Net
             Write(value.W);
         }
 
-        public void Write(Matrix value)
-        {
-            Write(value.M11);
-            Write(value.M12);
-            Write(value.M13);
-            Write(value.M14);
-            Write(value.M21);
-            Write(value.M22);
-            Write(value.M23);
-            Write(value.M24);
-            Write(value.M31);
-            Write(value.M32);
-            Write(value.M33);
-            Write(value.M34);
-            Write(value.M41);
-            Write(value.M42);
-            Write(value.M43);
-            Write(value.M44);
-        }
-
         /// <summary>
-        /// Copies out what has been written, then leaves the writer empty (Length and Position 0).
+        /// Copies out what has been written, then leaves the writer empty.
         /// </summary>
         internal byte[] TakeData()
         {

@@ -15,17 +15,15 @@ namespace Microsoft.Xna.Framework.Net
         private readonly NetworkSessionType _type;
         private readonly NetworkSessionProperties _properties;
         private readonly int _maxGamers;
-        private readonly int _privateGamerSlots;
         private readonly List<NetworkSession> _machines = new List<NetworkSession>();
         private byte _nextId;
         private bool _ended;
 
-        internal SharedSession(NetworkSessionType type, NetworkSessionProperties properties, int maxGamers, int privateGamerSlots)
+        internal SharedSession(NetworkSessionType type, NetworkSessionProperties properties, int maxGamers)
         {
             _type = type;
             _properties = properties == null ? new NetworkSessionProperties() : properties.Copy();
             _maxGamers = maxGamers;
-            _privateGamerSlots = privateGamerSlots;
             _openSessions.Add(this);
         }
 
@@ -53,24 +51,11 @@ namespace Microsoft.Xna.Framework.Net
         }
 
         /// <summary>
-        /// Slots left for gamers who find the session; private slots are kept for invitees.
+        /// Slots left for gamers who find the session.
         /// </summary>
-        internal int OpenPublicSlots
+        internal int OpenSlots
         {
-            get { return _maxGamers - _privateGamerSlots - GamerCount; }
-        }
-
-        internal string HostGamertag
-        {
-            get
-            {
-                foreach (NetworkSession machine in _machines)
-                {
-                    if (machine.IsHost && machine.LocalGamers.Count > 0)
-                        return machine.LocalGamers[0].Gamertag;
-                }
-                return null;
-            }
+            get { return _maxGamers - GamerCount; }
         }
 
         /// <summary>

@@ -350,8 +350,6 @@ namespace ContentGenerator
                 w.Write(1);
                 xnb.WriteMatrix(Matrix4x4.Identity);
                 w.Write(1);
-                xnb.WriteMatrix(Matrix4x4.Identity);
-                w.Write(1);
                 w.Write(-1);
             });
         }

@@ -167,7 +167,8 @@ namespace DRARAVAN.Tests
 
                 AvatarAnimator running = avatar.CurrentAnimations.Add(AnimationID.Running);
                 running.Update(TimeSpan.FromSeconds(0.3));
-                avatar.CurrentAnimations[0] = walking;
+                avatar.CurrentAnimations.RemoveAt(0);
+                avatar.CurrentAnimations.Insert(0, walking);
                 Assert.Equal(TimeSpan.Zero, walking.CurrentPosition);
                 Assert.Same(running, manager.GetAnimation(AnimationID.Running, true));
 

@@ -6,28 +6,16 @@ namespace DRARAVAN.Collections
 {
     /// <summary>
     /// A list that tells derived classes about every change through overridable hooks:
-    /// OnValidate before an item is added or set, OnInsert/OnRemove/OnSet once the change is made,
-    /// and OnClear before the list is emptied.
+    /// OnValidate before an item is added, OnInsert/OnRemove once the change is made, and OnClear
+    /// before the list is emptied.
     /// </summary>
-    public class NotifyList<T> : IList<T>
+    public class NotifyList<T> : IEnumerable<T>
     {
         private List<T> _items = new List<T>();
 
         public int Count { get { return _items.Count; } }
 
-        public bool IsReadOnly { get { return false; } }
-
-        public T this[int index]
-        {
-            get { return _items[index]; }
-            set
-            {
-                OnValidate(value);
-                T oldValue = _items[index];
-                _items[index] = value;
-                OnSet(index, oldValue, value);
-            }
-        }
+        public T this[int index] { get { return _items[index]; } }
 
         public void Add(T item)
         {
@@ -75,11 +63,6 @@ namespace DRARAVAN.Collections
             return _items.IndexOf(item);
         }
 
-        public void CopyTo(T[] array, int arrayIndex)
-        {
-            _items.CopyTo(array, arrayIndex);
-        }
-
         public IEnumerator<T> GetEnumerator()
         {
             return _items.GetEnumerator();
@@ -106,6 +89,10 @@ namespace DRARAVAN.Collections
         {
         }
 
+        /// <summary>
+        /// The list has no setter, so this is never called; it stays because AvatarAnimationCollection
+        /// overrides it.
+        /// </summary>
         protected virtual void OnSet(int index, T oldValue, T newValue)
         {
         }

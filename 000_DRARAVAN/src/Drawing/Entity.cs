@@ -44,13 +44,6 @@ namespace DRARAVAN.Drawing
                 base.OnRemove(index, value);
             }
 
-            protected override void OnSet(int index, Entity oldValue, Entity newValue)
-            {
-                oldValue._parent = null;
-                newValue._parent = _owner;
-                base.OnSet(index, oldValue, newValue);
-            }
-
             protected override void OnClear()
             {
                 foreach (Entity child in this)

@@ -41,14 +41,6 @@ namespace DRARAVAN
         }
 
         /// <summary>
-        /// The angle in degrees.
-        /// </summary>
-        public float Degrees
-        {
-            get { return (float)(_radians * (180.0 / Math.PI)); }
-        }
-
-        /// <summary>
         /// Wraps the angle into [0, 2π).
         /// </summary>
         public void Normalize()

@@ -11,7 +11,6 @@ namespace DRARAVAN
         private const int DefaultSeed = 12345;
         private const uint SeedMix = 0x9E3779B9;
 
-        private int _seed;
         private uint _state;
 
         /// <summary>
@@ -23,14 +22,12 @@ namespace DRARAVAN
         }
 
         /// <summary>
-        /// The seed; setting it restarts the sequence.
+        /// Setting the seed restarts the sequence.
         /// </summary>
         public int Seed
         {
-            get { return _seed; }
             set
             {
-                _seed = value;
                 // scramble the seed so that near seeds give unrelated sequences
                 uint h = unchecked((uint)value + SeedMix);
                 h ^= h >> 16;

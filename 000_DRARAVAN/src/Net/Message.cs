@@ -55,12 +55,7 @@ namespace DRARAVAN.Net
         private static short GetId(Type type)
         {
             GetTypes();
-            short id;
-            if (!_ids.TryGetValue(type, out id))
-            {
-                throw new InvalidOperationException(type.FullName + " is not in a registered assembly");
-            }
-            return id;
+            return _ids[type];
         }
 
         private static List<Type> GetTypes()

@@ -18,11 +18,6 @@ namespace DRARAVAN.Drawing.Animation
 
         public AnimationPlayer(SkinningData skinningData)
         {
-            if (skinningData == null)
-            {
-                throw new ArgumentNullException("skinningData");
-            }
-
             _skinningData = skinningData;
             _boneTransforms = new Matrix[skinningData.BindPose.Count];
             _worldTransforms = new Matrix[skinningData.BindPose.Count];
@@ -33,11 +28,6 @@ namespace DRARAVAN.Drawing.Animation
         /// </summary>
         public void StartClip(AnimationClip clip)
         {
-            if (clip == null)
-            {
-                throw new ArgumentNullException("clip");
-            }
-
             _clip = clip;
             _time = TimeSpan.Zero;
             _keyframe = 0;
@@ -45,12 +35,12 @@ namespace DRARAVAN.Drawing.Animation
         }
 
         /// <summary>
-        /// Moves the clip to a time (or by a time when relative, looping at the end)
-        /// and works out the world transforms.
+        /// Moves the clip on by a time, looping at the end, and works out the world transforms.
+        /// The time is always taken as relative: the one caller passes true.
         /// </summary>
         public void Update(TimeSpan time, bool relativeToCurrentTime, Matrix rootTransform)
         {
-            UpdateBoneTransforms(time, relativeToCurrentTime);
+            UpdateBoneTransforms(time);
             UpdateWorldTransforms(rootTransform);
         }
 
@@ -62,7 +52,7 @@ namespace DRARAVAN.Drawing.Animation
             return _worldTransforms;
         }
 
-        private void UpdateBoneTransforms(TimeSpan time, bool relativeToCurrentTime)
+        private void UpdateBoneTransforms(TimeSpan time)
         {
             if (_clip == null)
             {
@@ -70,27 +60,20 @@ namespace DRARAVAN.Drawing.Animation
             }
 
             long duration = _clip.Duration.Ticks;
-            if (relativeToCurrentTime)
+            long ticks = _time.Ticks + time.Ticks;
+            if (duration > 0)
             {
-                long ticks = _time.Ticks + time.Ticks;
-                if (duration > 0)
+                ticks %= duration;
+                if (ticks < 0)
                 {
-                    ticks %= duration;
-                    if (ticks < 0)
-                    {
-                        ticks += duration;
-                    }
+                    ticks += duration;
                 }
-                else
-                {
-                    ticks = 0;
-                }
-                time = new TimeSpan(ticks);
             }
-            else if (time < TimeSpan.Zero || (time >= _clip.Duration && duration > 0))
+            else
             {
-                throw new ArgumentOutOfRangeException("time");
+                ticks = 0;
             }
+            time = new TimeSpan(ticks);
 
             // going backwards means replaying from the bind pose
             if (time < _time)

@@ -10,11 +10,10 @@ namespace DRARAVAN.Drawing.Animation
     public class SkinningData
     {
         public SkinningData(Dictionary<string, AnimationClip> animationClips, List<Matrix> bindPose,
-            List<Matrix> inverseBindPose, List<int> skeletonHierarchy)
+            List<int> skeletonHierarchy)
         {
             AnimationClips = animationClips;
             BindPose = bindPose;
-            InverseBindPose = inverseBindPose;
             SkeletonHierarchy = skeletonHierarchy;
         }
 
@@ -27,11 +26,6 @@ namespace DRARAVAN.Drawing.Animation
         /// Each bone's transform relative to its parent at rest.
         /// </summary>
         public List<Matrix> BindPose { get; private set; }
-
-        /// <summary>
-        /// Inverse of each bone's rest transform in model space.
-        /// </summary>
-        public List<Matrix> InverseBindPose { get; private set; }
 
         /// <summary>
         /// Each bone's parent index (-1 for the root); parents come before children.

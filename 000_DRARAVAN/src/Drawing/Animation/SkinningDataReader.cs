@@ -7,7 +7,7 @@ namespace DRARAVAN.Drawing.Animation
 {
     /// <summary>
     /// Reads SkinningData: the clips (name, duration ticks, keyframes of bone, time
-    /// ticks and matrix), then bind pose, inverse bind pose and hierarchy.
+    /// ticks and matrix), then bind pose and hierarchy.
     /// </summary>
     public class SkinningDataReader : ContentTypeReader<SkinningData>
     {
@@ -32,7 +32,6 @@ namespace DRARAVAN.Drawing.Animation
             }
 
             List<Matrix> bindPose = ReadMatrices(input);
-            List<Matrix> inverseBindPose = ReadMatrices(input);
 
             int hierarchyCount = input.ReadInt32();
             List<int> hierarchy = new List<int>(hierarchyCount);
@@ -41,7 +40,7 @@ namespace DRARAVAN.Drawing.Animation
                 hierarchy.Add(input.ReadInt32());
             }
 
-            return new SkinningData(clips, bindPose, inverseBindPose, hierarchy);
+            return new SkinningData(clips, bindPose, hierarchy);
         }
 
         private static List<Matrix> ReadMatrices(ContentReader input)

@@ -16,11 +16,6 @@ namespace DRARAVAN.Drawing.Collision
         public struct ContactPoint
         {
             /// <summary>
-            /// The point of the triangle nearest the ellipsoid.
-            /// </summary>
-            public Vector3 Point;
-
-            /// <summary>
             /// Unit vector from the contact toward the ellipsoid's centre: the way to push it out.
             /// </summary>
             public Vector3 PenetrationDirection;
@@ -489,7 +484,6 @@ namespace DRARAVAN.Drawing.Collision
             Vector3 worldNormal = Vector3.Transform(normal * invRadii, rotation);
             worldNormal.Normalize();
 
-            contact.Point = e.Center + Vector3.Transform(closest * e.Radii, rotation);
             contact.PenetrationDirection = worldNormal;
             return true;
         }

@@ -10,11 +10,5 @@ namespace DRARAVAN.Drawing.Drawing2D
     {
         public Vector2 Start;
         public Vector2 End;
-
-        public LineF2D(Vector2 start, Vector2 end)
-        {
-            Start = start;
-            End = end;
-        }
     }
 }

@@ -14,15 +14,6 @@ namespace DRARAVAN.Drawing.Drawing2D
         /// </summary>
         public struct IntersectionData
         {
-            /// <summary>
-            /// The edge crossed.
-            /// </summary>
-            public LineF2D Edge;
-
-            /// <summary>
-            /// The segment parameter of the crossing, in [0, 1].
-            /// </summary>
-            public float Parameter;
         }
 
         private Vector2[] _points;

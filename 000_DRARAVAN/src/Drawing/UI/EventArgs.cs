@@ -18,15 +18,12 @@ namespace DRARAVAN.Drawing.UI
 
     public class DrawEventArgs : EventArgs
     {
-        public DrawEventArgs(GraphicsDevice device, GameTime gameTime)
+        public DrawEventArgs(GraphicsDevice device)
         {
             Device = device;
-            GameTime = gameTime;
         }
 
         public GraphicsDevice Device { get; private set; }
-
-        public GameTime GameTime { get; private set; }
     }
 
     public class ControllerInputEventArgs : EventArgs

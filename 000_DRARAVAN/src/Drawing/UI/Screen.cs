@@ -76,7 +76,7 @@ namespace DRARAVAN.Drawing.UI
             }
             if (BeforeDraw != null)
             {
-                BeforeDraw(this, new DrawEventArgs(device, gameTime));
+                BeforeDraw(this, new DrawEventArgs(device));
             }
             OnDraw(device, spriteBatch, gameTime);
         }

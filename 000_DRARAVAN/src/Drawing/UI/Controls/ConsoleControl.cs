@@ -13,7 +13,6 @@ namespace DRARAVAN.Drawing.UI.Controls
         private static readonly TimeSpan LineTime = TimeSpan.FromSeconds(8);
 
         private SpriteFont _font;
-        private Texture2D _pixel;
         private List<KeyValuePair<DateTime, string>> _lines = new List<KeyValuePair<DateTime, string>>();
 
         public Vector2 Location;
@@ -41,8 +40,8 @@ namespace DRARAVAN.Drawing.UI.Controls
         }
 
         /// <summary>
-        /// Draws the lines that still show, newest at the bottom; with drawBackground a dark box
-        /// is drawn behind them.
+        /// Draws the lines that still show, newest at the bottom. The one caller passes false for
+        /// drawBackground, and no background is drawn.
         /// </summary>
         public void Draw(GraphicsDevice device, SpriteBatch spriteBatch, GameTime gameTime, bool drawBackground)
         {
@@ -56,21 +55,12 @@ namespace DRARAVAN.Drawing.UI.Controls
                     shown.Add(_lines[i].Value);
                 }
             }
-            if (shown.Count == 0 && !drawBackground)
+            if (shown.Count == 0)
             {
                 return;
             }
 
             spriteBatch.Begin();
-            if (drawBackground)
-            {
-                if (_pixel == null)
-                {
-                    _pixel = new Texture2D(device, 1, 1);
-                    _pixel.SetData(new Color[] { new Color(0, 0, 0, 128) });
-                }
-                spriteBatch.Draw(_pixel, new Rectangle((int)Location.X, (int)Location.Y, (int)Size.X, (int)Size.Y), Color.White);
-            }
             float y = Location.Y;
             foreach (string line in shown)
             {

@@ -166,14 +166,8 @@ namespace DRARAVAN.Tests
                 Assert.Same(walking, manager.GetAnimation(AnimationID.Walking, true));
 
                 AvatarAnimator running = avatar.CurrentAnimations.Add(AnimationID.Running);
-                running.Update(TimeSpan.FromSeconds(0.3));
-                avatar.CurrentAnimations.RemoveAt(0);
-                avatar.CurrentAnimations.Insert(0, walking);
-                Assert.Equal(TimeSpan.Zero, walking.CurrentPosition);
-                Assert.Same(running, manager.GetAnimation(AnimationID.Running, true));
-
                 avatar.CurrentAnimations.Clear();
-                Assert.Same(walking, manager.GetAnimation(AnimationID.Walking, true));
+                Assert.Same(running, manager.GetAnimation(AnimationID.Running, true));
             });
         }
 

@@ -1,5 +1,3 @@
-using System;
-using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 
 namespace DRARAVAN.Drawing.Drawing2D
@@ -18,24 +16,6 @@ namespace DRARAVAN.Drawing.Drawing2D
 
         private Vector2[] _points;
         private RectangleF _boundingBox;
-
-        public Polygon2D(IList<Vector2> points)
-        {
-            _points = new Vector2[points.Count];
-            points.CopyTo(_points, 0);
-
-            if (_points.Length > 0)
-            {
-                Vector2 min = _points[0];
-                Vector2 max = _points[0];
-                for (int i = 1; i < _points.Length; i++)
-                {
-                    min = Vector2.Min(min, _points[i]);
-                    max = Vector2.Max(max, _points[i]);
-                }
-                _boundingBox = new RectangleF(min.X, min.Y, max.X - min.X, max.Y - min.Y);
-            }
-        }
 
         /// <summary>
         /// The smallest rectangle holding every point.

@@ -605,7 +605,7 @@ namespace DRARAVAN.Avatars
 
                 case AnimationID.SitIdle:
                     return new CustomAvatarAnimator(
-                    AnimationID.SitIdle, _animDatas[(int)AnimDataIndex.Sitting], male, true, false );
+                    AnimationID.SitIdle, _animDatas[(int)AnimDataIndex.SitIdle], male, true, false );
 
                 case AnimationID.StandToSit:
                     return new CustomAvatarAnimator(
@@ -722,7 +722,10 @@ namespace DRARAVAN.Avatars
             Queue<AvatarAnimator>[] queues = animation.IsMale ? maleQueues : femaleQueues;
             Queue<AvatarAnimator> queue = queues[(int)animation.AnimationID];
 
-            queue.Enqueue( animation );
+            lock ( queue )
+            {
+                queue.Enqueue( animation );
+            }
 
         }
 

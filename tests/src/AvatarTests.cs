@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using DRARAVAN.Avatars;
 using DRARAVAN.Avatars.Actions;
 using DRARAVAN.Games.AvatarLazerWars;
@@ -70,6 +72,36 @@ namespace DRARAVAN.Tests
                     Assert.Same(animator, manager.GetAnimation(id, false));
                 }
                 Assert.Equal(TimeSpan.FromSeconds(3), manager.GetAnimation(AnimationID.LoopDance02, true).Length);
+
+                // Threads that take from and hand back to one pool at once never share an animator.
+                ConcurrentDictionary<AvatarAnimator, bool> held = new ConcurrentDictionary<AvatarAnimator, bool>();
+                int faults = 0;
+                Thread[] threads = Enumerable.Range(0, 4).Select(i => new Thread(delegate()
+                {
+                    for (int n = 0; n < 100000; n++)
+                    {
+                        try
+                        {
+                            AvatarAnimator animator = manager.GetAnimation(AnimationID.Walking, true);
+                            Assert.True(held.TryAdd(animator, true));
+                            held.TryRemove(animator, out _);
+                            manager.RecycleAnimation(animator);
+                        }
+                        catch (Exception)
+                        {
+                            Interlocked.Increment(ref faults);
+                        }
+                    }
+                })).ToArray();
+                foreach (Thread thread in threads)
+                {
+                    thread.Start();
+                }
+                foreach (Thread thread in threads)
+                {
+                    thread.Join();
+                }
+                Assert.Equal(0, faults);
             });
         }
 

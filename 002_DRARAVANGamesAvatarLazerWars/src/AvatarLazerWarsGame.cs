@@ -502,6 +502,8 @@ namespace DRARAVAN.Games.AvatarLazerWars
                 CurrentNetworkState = NetworkConnectionState.Idle;
                 if (_menuGroup.CurrentScreen == _joinScreen)
                     _menuGroup.PopScreen();
+                _currentConnectInfo.Dispose();
+                _currentConnectInfo = null;
             }
             else
             {
@@ -638,10 +640,11 @@ namespace DRARAVAN.Games.AvatarLazerWars
                     {
                         topscore = p.Points;
                         winner = p;
-                        winner.ShowStars(true);
                     }
                 }
             }
+            if (winner != null)
+                winner.ShowStars(true);
             this.HighScores.UpdateScores(stats, _player.Stats);
             SendHighScores();
             if (winner == _player)
@@ -747,7 +750,7 @@ namespace DRARAVAN.Games.AvatarLazerWars
                 if (this._netPlayers.TryGetValue(gamer, out p))
                 {
                     p.ShowStars(false);
-                    _player.Points = 0;
+                    p.Points = 0;
                     p.Stats.Kills = 0;
                     p.ClearPowerUps();
                     if (!_gameScreen.Scene.Children.Contains(p))
@@ -1157,11 +1160,11 @@ namespace DRARAVAN.Games.AvatarLazerWars
                 if (time > 7.0f)
                 fade = 0.0f;    
                 else if (time > 6.5f)
-                fade = 7.0f - time;
+                fade = (7.0f - time) * 2.0f;
             else if (time > 3.0f)
                 fade = 1.0f;
             else if (time > 2.5f)
-                fade = time - 2.5f;
+                fade = (time - 2.5f) * 2.0f;
 
 
             this.GraphicsDevice.Clear(Color.Black);

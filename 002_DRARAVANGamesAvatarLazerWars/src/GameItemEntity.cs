@@ -123,7 +123,7 @@ namespace DRARAVAN.Games.AvatarLazerWars
                     if (LifeTime > TimeSpan.Zero)
                     {
                         LifeTime -= gameTime.ElapsedGameTime;
-                        if (LifeTime < TimeSpan.Zero)
+                        if (LifeTime <= TimeSpan.Zero)
                         {
                             LifeTime = TimeSpan.Zero;
                             if (AvatarLazerWarsGame.Instance.CurrentNetworkSession.IsHost)

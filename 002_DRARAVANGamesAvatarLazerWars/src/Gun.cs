@@ -217,7 +217,7 @@ namespace DRARAVAN.Games.AvatarLazerWars
         {
             // Keeps the audio emitter at the barrel tip, facing the gun's -Z axis and moving with
             // the owner.
-            this._emitter.Forward = Vector3.Transform(new Vector3(0, 0, -1), this.LocalToWorld);
+            this._emitter.Forward = Vector3.TransformNormal(new Vector3(0, 0, -1), this.LocalToWorld);
             this._emitter.Position = Vector3.Transform(BarrelTipLocation, this.LocalToWorld);
             this._emitter.Up = Vector3.Up;
             this._emitter.Velocity = Owner.PlayerPhysics.WorldVelocity;

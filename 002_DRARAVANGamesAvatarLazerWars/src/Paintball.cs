@@ -215,6 +215,8 @@ namespace DRARAVAN.Games.AvatarLazerWars
             if (_noCollideFrame)
             {
                 _noCollideFrame = false;
+                _lastPosition = LocalPosition;
+                return;
             }
 
             Entity closestCollider = null;

@@ -62,7 +62,7 @@ namespace DRARAVAN.Games.AvatarLazerWars
         private DRARAVAN.Drawing.Particles.ParticleEmitter _starEmitter1;
         private DRARAVAN.Drawing.Particles.ParticleEmitter _starEmitter2;
 
-        private static TimeSpan _footStepTimer = TimeSpan.Zero;
+        private TimeSpan _footStepTimer = TimeSpan.Zero;
 
         public GamerProfile Profile;
         #endregion
@@ -191,6 +191,7 @@ namespace DRARAVAN.Games.AvatarLazerWars
             ShieldPowerUpTimer = TimeSpan.Zero;
             StealthPowerUpTimer = TimeSpan.Zero;
             SpeedPowerUpTimer = TimeSpan.Zero;
+            BouncePowerUpTimer = TimeSpan.Zero;
         }
 
         public bool HasAccuracyPowerUp { get { return AccuracyPowerUpTimer > TimeSpan.Zero; } }
@@ -990,6 +991,7 @@ namespace DRARAVAN.Games.AvatarLazerWars
             if (AccuracyPowerUpTimer <= TimeSpan.Zero)
             {
                 AccuracyPowerUpTimer = TimeSpan.Zero;
+                AccuracyMult = 1.0f;
                 _accuracyIndicator.Visible = false;
                 if (_accuracyCue != null && _accuracyCue.IsPlaying)
                 {
@@ -1057,6 +1059,13 @@ namespace DRARAVAN.Games.AvatarLazerWars
 
             BSPTree tree = AvatarLazerWarsGame.Instance._environment._collsion;
 
+            if (cameraGibal != null)
+            {
+                cameraGibal.RemoveFromParent();
+                _frontCamera.LookAtEntity.RemoveFromParent();
+                _frontCamera.RemoveFromParent();
+            }
+
             _3rdPersonCamera = new BoundedLookAtCamera(tree, maxCollisionSteps);
             cameraGibal = new Entity();
             Children.Add(cameraGibal);
@@ -1086,8 +1095,10 @@ namespace DRARAVAN.Games.AvatarLazerWars
             try
             {
                 Profile = _gamer.EndGetProfile(result);
-                Stream stream = Profile.GetGamerPicture();
-                GamerPicture = Texture2D.FromStream(AvatarLazerWarsGame.Instance.GraphicsDevice, stream);
+                using (Stream stream = Profile.GetGamerPicture())
+                {
+                    GamerPicture = Texture2D.FromStream(AvatarLazerWarsGame.Instance.GraphicsDevice, stream);
+                }
             }
             catch { }
         }

@@ -9,6 +9,7 @@ using DRARAVAN.Avatars;
 using DRARAVAN.Games.AvatarLazerWars.Network.Messages;
 using DRARAVAN.Games.AvatarLazerWars;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -156,6 +157,14 @@ namespace DRARAVAN.Tests
                 ammo.LocalPosition = player.LocalPosition;
                 _fx.Until(() => player.Gun.Ammo == player.Gun.MaxAmmo, 10);
 
+                // An accuracy power-up halves the spread until it runs out.
+                player.GiveAccuracyPowerUp();
+                _fx.Frame();
+                Assert.Equal(0.5f, player.AccuracyMult);
+                player.AccuracyPowerUpTimer = TimeSpan.FromMilliseconds(1);
+                _fx.Frames(2);
+                Assert.Equal(1.0f, player.AccuracyMult);
+
                 // A full-version power-up only shows the buy prompt in trial.
                 GameItemEntity full = Game._environment._gameItems.Values.First(i => i.FullOnly && i.IsActive && i.Eligible(player));
                 full.LocalPosition = player.LocalPosition;
@@ -301,8 +310,24 @@ namespace DRARAVAN.Tests
                 Game.EndCurrentGame();
 
                 _fx.Choose(Game._mainMenu, "Top Players");
-                Assert.IsType<DRARAVAN.Games.AvatarLazerWars.Screens.HighScoresScreen>(Game._menuGroup.CurrentScreen);
+                Screen scores = Assert.IsType<DRARAVAN.Games.AvatarLazerWars.Screens.HighScoresScreen>(Game._menuGroup.CurrentScreen);
                 _fx.Frame();
+                // The Score header stands after the Rank and Player columns, not inside Player's.
+                SpriteFont font = GameFixture.Field<SpriteFont>(scores, "_UIFont");
+                float rank = font.MeasureString("Rank ").X, name = font.MeasureString("XXXXXXXXXXXXXXXXXXXX ").X;
+                float start = (1280 - rank - name - font.MeasureString("999 ").X) / 2;
+                Color[] pixels = new Color[1280 * font.LineSpacing];
+                using (RenderTarget2D target = new RenderTarget2D(Game.GraphicsDevice, 1280, 720))
+                {
+                    Game.GraphicsDevice.SetRenderTarget(target);
+                    scores.Draw(Game.GraphicsDevice, Game.SpriteBatch, new GameTime());
+                    Game.GraphicsDevice.SetRenderTarget(null);
+                    target.GetData(0, new Rectangle(0, 0, 1280, font.LineSpacing), pixels, 0, pixels.Length);
+                }
+                Func<float, float, bool> orange = (from, to) => Enumerable.Range((int)from, (int)(to - from))
+                    .Any(x => Enumerable.Range(0, font.LineSpacing).Any(y => pixels[y * 1280 + x] == Color.Orange));
+                Assert.False(orange(start + name, start + rank + name));
+                Assert.True(orange(start + rank + name, start + rank + name + font.MeasureString("Score").X));
                 _fx.Press(Keys.B);
                 Assert.Same(Game._mainMenu, Game._menuGroup.CurrentScreen);
                 _fx.BackToStart();
@@ -334,6 +359,11 @@ namespace DRARAVAN.Tests
                 _fx.Frames(2);
                 Assert.Equal(Microsoft.Xna.Framework.GamerServices.AvatarRendererState.Ready, remote.AvatarState);
                 Assert.True(Vector3.Distance(new Vector3(5, 0, 5), remote.LocalPosition) < 0.1f);
+
+                theirs.Stats.Kills = 2;
+                ScoreMessage.Send(other.Gamer, theirs);
+                _fx.Frame();
+                Assert.Equal(2, remote.Stats.Kills);
 
                 int shots = Game._gameScreen.Scene.Children.OfType<PaintBall>().Count();
                 ShootMessage.Send(other.Gamer, 42, 1, new Vector3(5, 1, 20));

@@ -54,7 +54,7 @@ namespace DRARAVAN.Games.AvatarLazerWars.GameModes
         
         public virtual void Update(Microsoft.Xna.Framework.GameTime gameTime)
         {
-            if (this.TimeRemaining < TimeSpan.FromSeconds(18.5))
+            if (IsTimed && this.TimeRemaining < TimeSpan.FromSeconds(18.5))
             {
                 if (AvatarLazerWarsGame.Instance._heartBeat == null || !AvatarLazerWarsGame.Instance._heartBeat.IsPlaying)
                 {

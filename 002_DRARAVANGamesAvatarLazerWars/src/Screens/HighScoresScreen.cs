@@ -79,7 +79,7 @@ namespace DRARAVAN.Games.AvatarLazerWars.Screens
             
             DrawingTools.DrawOutlinedText(spriteBatch, _UIFont, "Rank", new Vector2(startXPos, currYPos), Color.Orange, Color.Black, 2);
             DrawingTools.DrawOutlinedText(spriteBatch, _UIFont, "Player", new Vector2(startXPos + oldWidths[0], currYPos), Color.Orange, Color.Black, 2);
-            DrawingTools.DrawOutlinedText(spriteBatch, _UIFont, "Score", new Vector2(startXPos + oldWidths[1], currYPos), Color.Orange, Color.Black, 2);
+            DrawingTools.DrawOutlinedText(spriteBatch, _UIFont, "Score", new Vector2(startXPos + oldWidths[0] + oldWidths[1], currYPos), Color.Orange, Color.Black, 2);
 
             currYPos += _UIFont.LineSpacing;
             // The list is capped at sixteen rows so that the table stays above the viewer's line
@@ -101,7 +101,7 @@ namespace DRARAVAN.Games.AvatarLazerWars.Screens
                         isPlayer ? Color.Red : Color.White, Color.Black, 2);
                     DrawingTools.DrawOutlinedText(spriteBatch, _UIFont, stats.GamerTag, new Vector2(startXPos + oldWidths[0], currYPos),
                         isPlayer ? Color.Red : Color.White, Color.Black, 2);
-                    DrawingTools.DrawOutlinedText(spriteBatch, _UIFont, stats.TotalPoints.ToString(), new Vector2(startXPos + oldWidths[1], currYPos),
+                    DrawingTools.DrawOutlinedText(spriteBatch, _UIFont, stats.TotalPoints.ToString(), new Vector2(startXPos + oldWidths[0] + oldWidths[1], currYPos),
                         isPlayer ? Color.Red : Color.White, Color.Black, 2);
                     
                     currYPos += _UIFont.LineSpacing;
@@ -114,7 +114,7 @@ namespace DRARAVAN.Games.AvatarLazerWars.Screens
                 currYPos = viewableArea.Bottom - _UIFont.LineSpacing;
                 DrawingTools.DrawOutlinedText(spriteBatch, _UIFont, "-", new Vector2(startXPos, currYPos), Color.Red, Color.Black, 2);
                 DrawingTools.DrawOutlinedText(spriteBatch, _UIFont, player.Gamertag, new Vector2(startXPos + oldWidths[0], currYPos), Color.Red, Color.Black, 2);
-                DrawingTools.DrawOutlinedText(spriteBatch, _UIFont, _game._player.Stats.TotalPoints.ToString(), new Vector2(startXPos + oldWidths[1], currYPos),
+                DrawingTools.DrawOutlinedText(spriteBatch, _UIFont, _game._player.Stats.TotalPoints.ToString(), new Vector2(startXPos + oldWidths[0] + oldWidths[1], currYPos),
                     Color.Red, Color.Black, 2);
             }
 

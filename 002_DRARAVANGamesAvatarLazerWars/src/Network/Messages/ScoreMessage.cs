@@ -37,7 +37,7 @@ namespace DRARAVAN.Games.AvatarLazerWars.Network.Messages
                 Instance = new ScoreMessage();
             }
 
-            Instance.totalKills = 0;
+            Instance.totalKills = player.Stats.Kills;
             Instance.totalPoints = player.Stats.TotalPoints;
             Instance.points = player.Points;
             Instance.AccuracyTime = player.AccuracyPowerUpTimer;

@@ -507,9 +507,9 @@ namespace DRARAVAN.Games.AvatarLazerWars
             }
             else
             {
-                List<AvailableNetworkSession> list = new List<AvailableNetworkSession>((IEnumerable<AvailableNetworkSession>)_currentConnectInfo.SessionCollection);
+                List<AvailableNetworkSession> list = new List<AvailableNetworkSession>(_currentConnectInfo.SessionCollection);
                 list.Randomize();
-                _currentConnectInfo.NetworkSessions = new Queue<AvailableNetworkSession>((IEnumerable<AvailableNetworkSession>)list);
+                _currentConnectInfo.NetworkSessions = new Queue<AvailableNetworkSession>(list);
                 TryNextSession();
             }
 
@@ -523,8 +523,7 @@ namespace DRARAVAN.Games.AvatarLazerWars
             _currentConnectInfo.JoinInvited = joinInvited;
             _currentConnectInfo.StartTime = DateTime.Now;
             _currentConnectInfo.SessionType = NetworkSessionType.PlayerMatch;
-            SignedInGamer signedInGamer = _player.SignedInGamer;
-            if (!_currentConnectInfo.AllowOnline || !signedInGamer.Privileges.AllowOnlineSessions || SignedInGamer.IsGuest)
+            if (!_currentConnectInfo.AllowOnline || !_player.SignedInGamer.Privileges.AllowOnlineSessions || SignedInGamer.IsGuest)
             {
                 allowOnline = false;
                 _currentConnectInfo.SessionType = NetworkSessionType.SystemLink;

@@ -294,7 +294,7 @@ namespace DRARAVAN.Games.AvatarLazerWars
             float amount;
 
             // Get the max of the walk and strafe amounts so that both toghether just affect the speed
-            amount = (float)Math.Abs(walkAmount);
+            amount = Math.Abs(walkAmount);
             float l=Math.Abs(strafeAmount);
 
             float amt = Math.Max(amount,l);
@@ -546,7 +546,7 @@ namespace DRARAVAN.Games.AvatarLazerWars
                 env._collsion.FindCollisions(b, bspContacts);
 
                 // Clear current contact list
-                for (int i = 0; i < (int)contacts.Count; ++i)
+                for (int i = 0; i < contacts.Count; ++i)
                 {
                     oldContacts.Push(contacts[i]);
                 }
@@ -554,7 +554,7 @@ namespace DRARAVAN.Games.AvatarLazerWars
 
                 // Now create and clear
                 bool standing = false;
-                for (int i = 0; i < (int)bspContacts.Count; ++i)
+                for (int i = 0; i < bspContacts.Count; ++i)
                 {
                     Contact newContact = AllocContact();
                     newContact.Init(this, bspContacts[i]);
@@ -589,7 +589,7 @@ namespace DRARAVAN.Games.AvatarLazerWars
                         maxCount--;
                         converged = true;
 
-                        for (int i = 0; i < (int)contacts.Count; ++i)
+                        for (int i = 0; i < contacts.Count; ++i)
                         {
                             if (!contacts[i].StepContact())
                             {

@@ -82,7 +82,7 @@ namespace DRARAVAN.Avatars
         public void ResetInfluncedBones()
         {
             InfluencedBones.Clear();
-            for (int i = 0; i < 71; i++)
+            for (int i = 0; i < AvatarRenderer.BoneCount; i++)
                 InfluencedBones.Add(i);
             InfluencedBones.TrimExcess();
         }

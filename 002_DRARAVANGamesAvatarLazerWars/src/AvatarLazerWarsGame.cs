@@ -195,8 +195,8 @@ namespace DRARAVAN.Games.AvatarLazerWars
         public Texture2D _menuLogo;
         Texture2D LoadScreen;
         
-        public Vector3[] _spawnPoints = new Vector3[50];
-        public Vector3[] _powerUpSpawnPoints = new Vector3[200];
+        public Vector3[] _spawnPoints = new Vector3[SpawnPointTotal];
+        public Vector3[] _powerUpSpawnPoints = new Vector3[PowerUpSpawnPointTotal];
         public Color[] _paintColors = new Color[]  { 
             Color.Lime, Color.Magenta, Color.Yellow, Color.Cyan, Color.Blue,Color.Red,Color.Purple,Color.HotPink,
             Color.YellowGreen, Color.Olive, Color.OrangeRed, Color.White, Color.Gray, Color.SeaGreen, Color.Gold,Color.Black  };

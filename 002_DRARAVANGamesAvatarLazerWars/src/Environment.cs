@@ -52,8 +52,8 @@ namespace DRARAVAN.Games.AvatarLazerWars
 
             // The ground and its overlay get distinct priorities, ground lower, so that their
             // relative draw order is fixed.
-            groundEnt.DrawPriority = -3;
-            groundAlpha.DrawPriority = -2;
+            groundEnt.DrawPriority = (int)AvatarLazerWarsGame.DrawPriorities.Environment;
+            groundAlpha.DrawPriority = (int)AvatarLazerWarsGame.DrawPriorities.EnvironmentAlpha;
             
             
             

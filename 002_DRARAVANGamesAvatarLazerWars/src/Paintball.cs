@@ -91,7 +91,7 @@ namespace DRARAVAN.Games.AvatarLazerWars
         {
             this._color = color;
             this._trailEmmiter = _trailEffect.CreateEmitter(AvatarLazerWarsGame.Instance);
-            this._trailEmmiter.DrawPriority = -1;
+            this._trailEmmiter.DrawPriority = (int)AvatarLazerWarsGame.DrawPriorities.Effects;
             this._trailEmmiter.EntityColor = color;
             this._trailEmmiter.Emitting = true;
             this.Children.Add(_trailEmmiter);

@@ -1147,7 +1147,7 @@ namespace DRARAVAN.Games.AvatarLazerWars
 
         private void Setup()
         {
-            DrawPriority = -4;
+            DrawPriority = (int)AvatarLazerWarsGame.DrawPriorities.Player;
             Stats.DateRecorded = DateTime.UtcNow;
             Stats.TimeOfPurchase = DateTime.MaxValue;
             Stats.LastGameTime = DateTime.UtcNow;

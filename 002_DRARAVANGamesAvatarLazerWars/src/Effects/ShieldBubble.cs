@@ -12,7 +12,7 @@ namespace DRARAVAN.Games.AvatarLazerWars.Effects
             : base(AvatarLazerWarsGame.Instance._shieldBubbleModel)
         {
 
-            this.DrawPriority = 3;
+            this.DrawPriority = (int)AvatarLazerWarsGame.DrawPriorities.Shield;
             this.LocalScale = new Vector3(1, 1, 1);
             this.AlphaSort = true;
 

@@ -90,8 +90,7 @@ namespace DRARAVAN.Collections
         }
 
         /// <summary>
-        /// The list has no setter, so this is never called; it stays because AvatarAnimationCollection
-        /// overrides it.
+        /// Called when an item is replaced; the list has no setter, so it is never called.
         /// </summary>
         protected virtual void OnSet(int index, T oldValue, T newValue)
         {

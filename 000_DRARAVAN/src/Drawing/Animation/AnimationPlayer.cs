@@ -36,7 +36,7 @@ namespace DRARAVAN.Drawing.Animation
 
         /// <summary>
         /// Moves the clip on by a time, looping at the end, and works out the world transforms.
-        /// The time is always taken as relative: the one caller passes true.
+        /// The time is always taken as relative to the current time.
         /// </summary>
         public void Update(TimeSpan time, bool relativeToCurrentTime, Matrix rootTransform)
         {

@@ -6,7 +6,7 @@ using System.Linq;
 namespace DRARAVAN.Drawing.Framework
 {
     /// <summary>
-    /// A high-score table: at most MaxScores entries, one per gamertag, kept in the order of the
+    /// A high-score table: at most maxScores entries, one per gamertag, kept in the order of the
     /// comparison (best first).
     /// </summary>
     public class HighScoreManager<T> where T : PlayerStats, new()

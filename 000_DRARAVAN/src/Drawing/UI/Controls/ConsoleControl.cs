@@ -40,8 +40,7 @@ namespace DRARAVAN.Drawing.UI.Controls
         }
 
         /// <summary>
-        /// Draws the lines that still show, newest at the bottom. The one caller passes false for
-        /// drawBackground, and no background is drawn.
+        /// Draws the lines that still show, newest at the bottom. No background is drawn.
         /// </summary>
         public void Draw(GraphicsDevice device, SpriteBatch spriteBatch, GameTime gameTime, bool drawBackground)
         {

@@ -786,8 +786,8 @@ namespace DRARAVAN.Games.AvatarLazerWars
             Viewport screen = e.Device.Viewport;
             Rectangle theSafeArea = screen.TitleSafeArea;
 
-            float scale = (float)screen.Height / 1080.0f;
-            int width = (int)(scale * (float)_startImage.Width);
+            float scale = screen.Height / 1080.0f;
+            int width = (int)(scale * _startImage.Width);
             int X = (screen.Width - width) / 2;
             _spriteBatch.Begin();
             _spriteBatch.Draw(_startImage, new Rectangle(X, 0, width, (int)(_startImage.Height*scale)), Color.White);
@@ -1170,10 +1170,10 @@ namespace DRARAVAN.Games.AvatarLazerWars
             Viewport screen = GraphicsDevice.Viewport;
             Rectangle safeArea = screen.TitleSafeArea;
 
-            float scale = (float)screen.Height / 1080.0f;
+            float scale = screen.Height / 1080.0f;
             SpriteBatch.Begin();
-            int width = (int)((float)LoadScreen.Width * scale);
-            int height = (int)((float)LoadScreen.Height * scale);
+            int width = (int)(LoadScreen.Width * scale);
+            int height = (int)(LoadScreen.Height * scale);
 
             SpriteBatch.Draw(LoadScreen, new Rectangle((screen.Width - width) / 2, (screen.Height - height) / 2, width, height), 
                 Color.Lerp(Color.Black, Color.White, fade));

@@ -34,7 +34,7 @@ namespace DRARAVAN.Games.AvatarLazerWars
 
         public BasicPhysics PaintballPhysics
         {
-            get { return (BasicPhysics)Physics; }
+            get { return Physics; }
         }
 
         Vector3 _lastPosition;

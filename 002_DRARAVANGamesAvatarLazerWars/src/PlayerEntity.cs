@@ -864,7 +864,7 @@ namespace DRARAVAN.Games.AvatarLazerWars
         {
             get
             {
-                return (BasicPhysics)Physics;
+                return Physics;
             }
         }
 

@@ -7,7 +7,7 @@ namespace DRARAVAN.Games.AvatarLazerWars.Actions
         protected override void OnStart(Entity entity)
         {
             PlayerEntity player = (PlayerEntity)entity;
-            AvatarLazerWarsGame.Instance.TeleportToRandomSpawn((PlayerEntity)entity, true, false);
+            AvatarLazerWarsGame.Instance.TeleportToRandomSpawn(player, true, false);
             player.Gun.Ammo = player.Gun.MaxAmmo;
             player.IsActive = true;
             base.OnStart(entity);

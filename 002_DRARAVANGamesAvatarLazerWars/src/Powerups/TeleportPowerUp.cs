@@ -38,8 +38,8 @@ namespace DRARAVAN.Games.AvatarLazerWars.Powerups
             rotY += Angle.FromRadians((float)gameTime.ElapsedGameTime.TotalSeconds * 1);
             this.rotY.Normalize();
 
-            this.ModelEntity.LocalRotation = Quaternion.CreateFromAxisAngle(Vector3.Down, (float)rotY.Radians) * 
-                                                Quaternion.CreateFromAxisAngle(Vector3.UnitX, (float)rotZ.Radians) 
+            this.ModelEntity.LocalRotation = Quaternion.CreateFromAxisAngle(Vector3.Down, rotY.Radians) * 
+                                                Quaternion.CreateFromAxisAngle(Vector3.UnitX, rotZ.Radians) 
                                                 ;
 
             Vector3 newPos = this.ModelEntity.LocalPosition;

@@ -48,13 +48,13 @@ namespace DRARAVAN.Games.AvatarLazerWars.Screens
             // The image width is scaled by screen height over 1080, but its height is stretched to
             // the title-safe area. Example at 720p: the modifier is about 0.667, so a 1200-wide
             // image becomes 800 wide, drawn from x = (1280 − 800) / 2 = 240.
-            float modifier = (float)viewPort.Height / (float)1080.0;
+            float modifier = viewPort.Height / 1080.0f;
 
             spriteBatch.Begin();
 
             int modWidth = (int)(_controlsScreen.Width * modifier);
 
-            spriteBatch.Draw(_controlsScreen, new Rectangle((int)(viewPort.Width - modWidth) / 2, viewableArea.Top, 
+            spriteBatch.Draw(_controlsScreen, new Rectangle((viewPort.Width - modWidth) / 2, viewableArea.Top, 
                 modWidth, viewableArea.Height), Color.White);
             spriteBatch.End();
 

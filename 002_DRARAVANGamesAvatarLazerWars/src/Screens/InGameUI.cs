@@ -98,7 +98,7 @@ namespace DRARAVAN.Games.AvatarLazerWars.Screens
             _UIFont = uifont;
             console = new ConsoleControl(consoleFont);
             console.GrabConsole();
-            console.Location = new Vector2((float)safeArea.Left,(float)safeArea.Top);
+            console.Location = new Vector2(safeArea.Left,safeArea.Top);
             console.Size = new Vector2(_game.GraphicsDevice.PresentationParameters.BackBufferWidth * .3f, _game.GraphicsDevice.PresentationParameters.BackBufferHeight * .25f);
             _crossHair = game.Content.Load<Texture2D>("CrossHair");
             _chooseGunTitle = game.Content.Load<Texture2D>("ChooseWeapon");
@@ -287,7 +287,7 @@ namespace DRARAVAN.Games.AvatarLazerWars.Screens
         void DrawControlsHelp(SpriteBatch spriteBatch, Viewport viewport)
         {
             Rectangle safeArea = viewport.TitleSafeArea;
-            float scale = (float)viewport.Height / 1080.0f;
+            float scale = viewport.Height / 1080.0f;
 
             int textWidth = (int)(_controlsScreen.Width * scale);
             spriteBatch.Draw(_controlsScreen, new Rectangle((viewport.Width - textWidth) / 2, safeArea.Top, textWidth, safeArea.Height), Color.White);
@@ -298,7 +298,7 @@ namespace DRARAVAN.Games.AvatarLazerWars.Screens
         {
             Rectangle safeArea = viewport.TitleSafeArea;
             
-            float scale = (float)viewport.Height / 1080.0f;
+            float scale = viewport.Height / 1080.0f;
             Vector2 center = new Vector2(viewport.Width / 2, viewport.Height / 2);
 
             // gun
@@ -475,7 +475,7 @@ namespace DRARAVAN.Games.AvatarLazerWars.Screens
             Viewport viewport = device.Viewport;
             Rectangle safeArea = viewport.TitleSafeArea;
             Vector2 center = new Vector2(viewport.Width / 2, viewport.Height / 2);
-            float scale = (float)viewport.Height / 1080.0f;
+            float scale = viewport.Height / 1080.0f;
             
             if (_game.CurrentGameState is PlayingState)
             {

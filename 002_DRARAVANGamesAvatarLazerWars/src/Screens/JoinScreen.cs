@@ -64,7 +64,7 @@ namespace DRARAVAN.Games.AvatarLazerWars.Screens
             
             DrawingTools.DrawOutlinedText(spriteBatch, font, message, new Vector2(safe.Center.X - (size.X / 2), safe.Center.Y - (size.Y / 2)), color, Color.Black, 2);
 
-            float heightPer = (float)viewport.Height / 1080f;
+            float heightPer = viewport.Height / 1080f;
             int cancelImageWidth = (int)(cancelImage.Width * heightPer);
             int cancelImageHeight = (int)(cancelImage.Height * heightPer);
 

@@ -292,10 +292,9 @@ namespace DRARAVAN.Games.AvatarLazerWars
                     {
                         if (e!=this._shooter && !_firstUpdate)
                         {
-                            float capsuleRadius = 0.5f;
                             PlayerEntity player = (PlayerEntity)e;
 
-                            Capsule c = new Capsule(new LineF3D(e.LocalPosition + new Vector3(0, 0.5f - capsuleRadius, 0), e.LocalPosition + new Vector3(0, player.AvatarHeight - (1f + capsuleRadius), 0)), capsuleRadius);
+                            Capsule c = new Capsule(new LineF3D(e.LocalPosition + new Vector3(0, 0.5f - CapsuleRadius, 0), e.LocalPosition + new Vector3(0, player.AvatarHeight - (1f + CapsuleRadius), 0)), CapsuleRadius);
 
                             float? enter, exit;
                             if (!c.Contains(_lastPosition) && path.Intersects(c, out enter, out exit) > 0)

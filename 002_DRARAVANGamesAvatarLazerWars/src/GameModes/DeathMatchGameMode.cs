@@ -26,7 +26,7 @@ namespace DRARAVAN.Games.AvatarLazerWars.GameModes
             if (shooter.Gun.GunType == Gun.GunTypes.Grenade)
                 shooter.AddPoints(20);
             else
-                shooter.AddPoints(10);
+                shooter.AddPoints(PointsPerKill);
             base.ScoreHit(shooter, playHit);
         }
         

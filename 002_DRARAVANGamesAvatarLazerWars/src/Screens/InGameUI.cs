@@ -564,9 +564,7 @@ namespace DRARAVAN.Games.AvatarLazerWars.Screens
             {
                 ReviewState state = (ReviewState)_game.CurrentGameState;
 
-                int seconds = (int)state.reviewTime.TotalSeconds;
-
-                int time = seconds;
+                int time = (int)state.reviewTime.TotalSeconds;
                 ChooseGunMode = false;
                 if (time < 10)
                     ChooseGunMode = true;

@@ -14,7 +14,7 @@ using Xunit;
 namespace DRARAVAN.Tests
 {
     /// <summary>
-    /// The DRARAVAN.Avatars library's jobs.
+    /// The DRARAVAN.Avatars library's animation manager, animators, animation collection and actions.
     /// </summary>
     [Collection("Game")]
     public class AvatarTests

@@ -21,7 +21,7 @@ using Xunit.Abstractions;
 using Xunit.Sdk;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
-[assembly: TestCaseOrderer("DRARAVAN.Tests.ByNameOrderer", "DRARAVAN.Tests")]
+[assembly: TestCaseOrderer("DRARAVAN.Tests.DeclarationOrderer", "DRARAVAN.Tests")]
 
 namespace DRARAVAN.Tests
 {
@@ -31,13 +31,13 @@ namespace DRARAVAN.Tests
     }
 
     /// <summary>
-    /// Runs a class's tests in the order of their names.
+    /// Runs a class's tests in the order they are written in.
     /// </summary>
-    public class ByNameOrderer : ITestCaseOrderer
+    public class DeclarationOrderer : ITestCaseOrderer
     {
         public IEnumerable<TTestCase> OrderTestCases<TTestCase>(IEnumerable<TTestCase> testCases) where TTestCase : ITestCase
         {
-            return testCases.OrderBy(t => t.TestMethod.Method.Name, StringComparer.Ordinal);
+            return testCases.OrderBy(t => ((IReflectionMethodInfo)t.TestMethod.Method).MethodInfo.MetadataToken);
         }
     }
 

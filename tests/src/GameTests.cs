@@ -16,14 +16,14 @@ using Xunit;
 namespace DRARAVAN.Tests
 {
     /// <summary>
-    /// One test per job of the program, through the real game as Program makes it.
+    /// The program's features, one test each, through the real game as Program makes it.
     /// </summary>
     [Collection("Game")]
-    public class JobTests
+    public class GameTests
     {
         private GameFixture _fx;
 
-        public JobTests(GameFixture fixture)
+        public GameTests(GameFixture fixture)
         {
             _fx = fixture;
         }
@@ -31,7 +31,7 @@ namespace DRARAVAN.Tests
         private AvatarLazerWarsGame Game { get { return _fx.Game; } }
 
         [Fact]
-        public void Job01_StartShowsLoadingThenStartScreenOverMovingBackground()
+        public void StartShowsLoadingThenStartScreenOverMovingBackground()
         {
             _fx.Run(delegate
             {
@@ -52,7 +52,7 @@ namespace DRARAVAN.Tests
         }
 
         [Fact]
-        public void Job02_StartOnControllerOneOpensTheMainMenu()
+        public void StartOnControllerOneOpensTheMainMenu()
         {
             _fx.Run(delegate
             {
@@ -66,7 +66,7 @@ namespace DRARAVAN.Tests
         }
 
         [Fact]
-        public void Job03_PracticeModeHostsAnOfflineRound()
+        public void PracticeModeHostsAnOfflineRound()
         {
             _fx.Run(delegate
             {
@@ -95,7 +95,7 @@ namespace DRARAVAN.Tests
         }
 
         [Fact]
-        public void Job04_PlayingMovesShootsScoresAndPicksUp()
+        public void PlayingMovesShootsScoresAndPicksUp()
         {
             _fx.Run(delegate
             {
@@ -187,7 +187,7 @@ namespace DRARAVAN.Tests
         }
 
         [Fact]
-        public void Job05_RoundEndReviewsSavesAndStartsTheNextRound()
+        public void RoundEndReviewsSavesAndStartsTheNextRound()
         {
             _fx.Run(delegate
             {
@@ -201,8 +201,8 @@ namespace DRARAVAN.Tests
 
                 DRARAVAN.Avatars.Actions.PlayAnimationAction dance =
                     Assert.IsType<DRARAVAN.Avatars.Actions.PlayAnimationAction>(Game._player.ActionQueue.Peek());
-                Assert.Contains(dance.AnimationID, new[] { DRARAVAN.Avatars.AnimationID.FlairUp, DRARAVAN.Avatars.AnimationID.LoopPose02,
-                    DRARAVAN.Avatars.AnimationID.Flair01, DRARAVAN.Avatars.AnimationID.LoopDance02 });
+                Assert.Contains(dance.AnimationID, new[] { AnimationID.FlairUp, AnimationID.LoopPose02,
+                    AnimationID.Flair01, AnimationID.LoopDance02 });
                 Assert.Same(Game._player.CameraFront, Game._gameScreen.Scene.ActiveCamera);
                 Assert.Same(Game._player.Stats, Game.HighScores.Scores.Single(s => s.GamerTag == "LocalPlayer"));
                 Assert.True(File.Exists(save));
@@ -216,7 +216,7 @@ namespace DRARAVAN.Tests
         }
 
         [Fact]
-        public void Job06_InGameMenu()
+        public void InGameMenuResumesShowsControlsInvitesAndExitsToTheMenu()
         {
             _fx.Run(delegate
             {
@@ -248,7 +248,7 @@ namespace DRARAVAN.Tests
         }
 
         [Fact]
-        public void Job07_ControlsFromTheMainMenu()
+        public void ControlsScreenOpensFromTheMainMenuAndAnyButtonReturns()
         {
             _fx.Run(delegate
             {
@@ -262,7 +262,7 @@ namespace DRARAVAN.Tests
         }
 
         [Fact]
-        public void Job08_PurchaseNowOpensTheMarketplaceAndStaysInTrial()
+        public void PurchaseNowOpensTheMarketplaceAndStaysInTrial()
         {
             _fx.Run(delegate
             {
@@ -283,7 +283,7 @@ namespace DRARAVAN.Tests
         }
 
         [Fact]
-        public void Job09_PlayOnlineAndTopPlayersNeedTheFullGame()
+        public void PlayOnlineAndTopPlayersNeedTheFullGame()
         {
             _fx.Run(delegate
             {
@@ -335,7 +335,7 @@ namespace DRARAVAN.Tests
         }
 
         [Fact]
-        public void Job10_TwoMachinesStayInStep()
+        public void TwoMachinesStayInStep()
         {
             _fx.Run(delegate
             {
@@ -357,7 +357,7 @@ namespace DRARAVAN.Tests
                 theirs.LocalPosition = new Vector3(5, 0, 5);
                 PlayerUpdateMessage.Send(other.Gamer, theirs, new DRARAVAN.Input.GameController(PlayerIndex.Two));
                 _fx.Frames(2);
-                Assert.Equal(Microsoft.Xna.Framework.GamerServices.AvatarRendererState.Ready, remote.AvatarState);
+                Assert.Equal(AvatarRendererState.Ready, remote.AvatarState);
                 Assert.True(Vector3.Distance(new Vector3(5, 0, 5), remote.LocalPosition) < 0.1f);
 
                 theirs.Stats.Kills = 2;
@@ -399,7 +399,7 @@ namespace DRARAVAN.Tests
         }
 
         [Fact]
-        public void Job11_WhatIsSavedIsWhatTheNextStartLoads()
+        public void WhatIsSavedIsWhatTheNextStartLoads()
         {
             _fx.Run(delegate
             {
@@ -416,7 +416,7 @@ namespace DRARAVAN.Tests
         }
 
         [Fact]
-        public void Job12_BackReachesUpsellAndAdScreensAndStartQuits()
+        public void BackReachesUpsellAndAdScreensAndStartQuits()
         {
             _fx.Run(delegate
             {
@@ -434,7 +434,7 @@ namespace DRARAVAN.Tests
         }
 
         [Fact]
-        public void Job13_SigningOutDuringARoundReturnsToTheStartScreen()
+        public void SigningOutDuringARoundReturnsToTheStartScreen()
         {
             _fx.Run(delegate
             {
@@ -448,7 +448,7 @@ namespace DRARAVAN.Tests
         }
 
         [Fact]
-        public void Job14_AcceptingAnInvitationEndsTheRoundAndWarnsInTrial()
+        public void AcceptingAnInvitationEndsTheRoundAndWarnsInTrial()
         {
             _fx.Run(delegate
             {

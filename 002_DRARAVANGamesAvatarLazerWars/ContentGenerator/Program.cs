@@ -12,8 +12,6 @@ namespace ContentGenerator
     /// </summary>
     internal static class Program
     {
-        private const long TicksPerSecond = 10000000;
-
         private static readonly List<(string Cue, double Seconds)> Cues = new List<(string, double)>
         {
             ("Applause", 1.0), ("Birds", 1.0), ("Cash", 0.3), ("Click", 0.1), ("Cock", 0.3), ("Countdown", 3.0),
@@ -337,14 +335,14 @@ namespace ContentGenerator
                 BinaryWriter w = xnb.Writer;
                 w.Write(1);
                 w.Write("Take 001");
-                w.Write(40 * TicksPerSecond);
+                w.Write(40 * TimeSpan.TicksPerSecond);
                 w.Write(801);
                 for (int step = 0; step <= 800; step++)
                 {
                     double angle = Math.PI * 2 * step / 800;
                     Vector3 position = new Vector3((float)(40000 * Math.Cos(angle)), 16000, (float)(40000 * Math.Sin(angle)));
                     w.Write(0);
-                    w.Write(step * TicksPerSecond / 20);
+                    w.Write(step * TimeSpan.TicksPerSecond / 20);
                     xnb.WriteMatrix(Matrix4x4.CreateWorld(position, Vector3.Normalize(-position), Vector3.UnitY));
                 }
                 w.Write(1);
@@ -373,7 +371,7 @@ namespace ContentGenerator
             };
             foreach ((string name, double seconds, string motion) in clips)
             {
-                long length = (long)Math.Round(seconds * TicksPerSecond);
+                long length = (long)Math.Round(seconds * TimeSpan.TicksPerSecond);
                 Xnb xnb = new Xnb(Xnb.AvatarAnimationReader);
                 BinaryWriter w = xnb.Writer;
                 xnb.WriteTypeId(Xnb.AvatarAnimationReader);

@@ -4,7 +4,8 @@ using System.IO;
 namespace DRARAVAN
 {
     /// <summary>
-    /// A player's saved statistics: the version, gamertag and recording date are written before the derived data.
+    /// A player's saved statistics: the version, gamertag and recording date are written before the
+    /// derived data.
     /// </summary>
     public abstract class PlayerStats
     {

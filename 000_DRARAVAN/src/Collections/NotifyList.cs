@@ -90,7 +90,7 @@ namespace DRARAVAN.Collections
         }
 
         /// <summary>
-        /// Called when an item is replaced; the list has no setter, so it is never called.
+        /// The hook for an item being replaced; the list has no setter, so nothing calls it.
         /// </summary>
         protected virtual void OnSet(int index, T oldValue, T newValue)
         {
